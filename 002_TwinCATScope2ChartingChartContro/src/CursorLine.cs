@@ -130,7 +130,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 		/// </summary>
 		private void SetPoints()
 		{
-			if (cursor.Direction == CursorDirection.horizontal)
+			if (cursor.Direction == CursorDirection.Horizontal)
 			{
 				float d = parentCanvas.CanvasRect.Top + 
 					parentCanvas.CanvasRect.Height - 

@@ -169,13 +169,13 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 			SeriesBase newSeries = null;
 			switch (type)
 			{
-				case SeriesTypes.line:
+				case SeriesTypes.Line:
 					newSeries = new LineSeries(this);
 					break;
-				case SeriesTypes.bar:
+				case SeriesTypes.Bar:
 					newSeries = new BarSeries(this);
 					break;
-				case SeriesTypes.stairLine:
+				case SeriesTypes.Stair:
 					newSeries = new StairLineSeries(this);
 					break;
 			}

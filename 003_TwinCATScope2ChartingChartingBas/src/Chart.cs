@@ -446,7 +446,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                     if (!y.Logarithmic)
                     {
                         // Faktor und neue Grösse für Linear
-                        if (y.LabelFormatType == LabelFormatType.Numeric || y.LabelFormatType == LabelFormatType.NumericShort)
+                        if (y.LabelFormatType == LabelFormatType.NumericLarge || y.LabelFormatType == LabelFormatType.NumericShort)
                         {
                             factor = Math.Pow(scaleFactor, e.ScaleSteps);
                             size = y.DisplayRange.Difference * factor;
@@ -506,7 +506,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 if (!x.Logarithmic)
                 {
                     // Faktor und neue Grösse für Linear
-                    if (x.LabelFormatType == LabelFormatType.Numeric || x.LabelFormatType == LabelFormatType.NumericShort)
+                    if (x.LabelFormatType == LabelFormatType.NumericLarge || x.LabelFormatType == LabelFormatType.NumericShort)
                     {
                         factor = Math.Pow(scaleFactor, e.ScaleSteps);
                         size = x.DisplayRange.Difference * factor;
@@ -806,7 +806,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 
             if (XAxisRemoved != null)
             {
-                XAxisRemoved(this, new ChartElementEventArgs((IChartElement)e.Item));
+                XAxisRemoved(this, new ChartElementEventArgs(e.Item));
             }
         }
 
@@ -818,7 +818,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             SubElements.Add(e.Item);
             if (XAxisAdded != null)
             {
-                XAxisAdded(this, new ChartElementEventArgs((IChartElement)e.Item));
+                XAxisAdded(this, new ChartElementEventArgs(e.Item));
             }
         }
 
@@ -859,7 +859,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 
             if (YAxisRemoved != null)
             {
-                YAxisRemoved(this, new ChartElementEventArgs((IChartElement)e.Item));
+                YAxisRemoved(this, new ChartElementEventArgs(e.Item));
             }
         }
 
@@ -871,7 +871,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             SubElements.Add(e.Item);
             if (YAxisAdded != null)
             {
-                YAxisAdded(this, new ChartElementEventArgs((IChartElement)e.Item));
+                YAxisAdded(this, new ChartElementEventArgs(e.Item));
             }
         }
 
