@@ -317,7 +317,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             set
             {
                 yShift = value;
-                transY = yShift + yPanning;
+                transY = -yShift + yPanning;
             }
         }
 

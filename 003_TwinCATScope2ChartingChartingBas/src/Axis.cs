@@ -161,12 +161,11 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 				case ScaleModes.MinMaxGrowOnly:
 					newMin = graph.YExtreme.Min;
 					newMax = graph.YExtreme.Max;
-					// MinMaxGrowOnly only grows an existing range on a vertical axis; while the
-					// connected range is empty, nothing is seeded here.
-					if ((!connectedRange.Empty) & (!graph.YExtreme.Empty))
+					// MinMaxGrowOnly seeds an empty range and afterwards only grows it.
+					if (!graph.YExtreme.Empty)
 					{
-						if (newMin > connectedRange.Min) newMin = connectedRange.Min;
-						if (newMax < connectedRange.Max) newMax = connectedRange.Max;
+						if (!connectedRange.Empty && newMin > connectedRange.Min) newMin = connectedRange.Min;
+						if (!connectedRange.Empty && newMax < connectedRange.Max) newMax = connectedRange.Max;
 						ConnectedRange = new ValueRange(newMin, newMax);
 					}
 					break;

@@ -71,9 +71,9 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
         }
         public bool MaskValue(bool value, ulong bitMask)
         {
-            // The operators group as value | ((bitMask % 2) != 0), so the result is true when the
-            // sample is true or bit 0 of the mask is set.
-            return value | bitMask % 2 != 0;
+            // The operators group as value & ((bitMask % 2) != 0), so the result is true when the
+            // sample is true and bit 0 of the mask is set.
+            return value & bitMask % 2 != 0;
         }
     }
 

@@ -30,7 +30,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 // rebuild.
                 if (oldyDif == newyDif)
                 {
-                    double ydif = yDisplayRange.Difference;
+                    double ydif = yAxis.DisplayRange.Min - yDisplayRange.Min;
                     //the graph is shifted, because the range is the same
                     // if the shift is very much - reset the canvas
                     if (Math.Abs(yShiftValue + ydif) > 5 * oldyDif)

@@ -126,10 +126,8 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             yConnectedExtreme = new Range<Y>();
             pen = Pens.Red;
             antialias = true;
-            // This mask is not the all-ones value that the compare helpers test for, so masking
-            // applies from the start.
-            xBitMask = 0x0FFFFFFFFFFFFFFF;
-            yBitMask = 0x0FFFFFFFFFFFFFFF;
+            xBitMask = 0xFFFFFFFFFFFFFFFF;
+            yBitMask = 0xFFFFFFFFFFFFFFFF;
             markColor = Color.Red;
 
             // The fields above were assigned directly, so their handlers are raised here by hand.
