@@ -257,7 +257,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 		}
 		virtual protected void OnMarkColorChanged()
 		{
-            markPen.Brush = new SolidBrush(markColor);
+            markPen.Color = markColor;
             // Uses the same XOR inversion as the line pen. The brush below takes this colour and
             // fills the marks inside the selection.
             MarkInvers = new Pen(Color.FromArgb(markColor.ToArgb() ^ 0xffffff), lineWidth);

@@ -22,13 +22,13 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
         private void AddExtreme(X xItem, Y yItem)
         {
             // AddExtreme runs before the pair is stored, so an empty list means this is the first
-            // pair. That pair seeds both ends, masked.
+            // pair. The pair is masked, and the first pair seeds both ends.
+            if (xBitMask != 0xFFFFFFFFFFFFFFFF)
+            {
+                xItem = xCalculator.MaskValue(xItem, xBitMask);
+            } //if
             if (xValues.Count == 0)
             {
-                if (xBitMask != 0xFFFFFFFFFFFFFFFF)
-                {
-                    xItem = xCalculator.MaskValue(xItem, xBitMask);
-                } //if
                 XConnectedExtreme = new Range<X>(xItem,xItem);
             } //if
             else
@@ -44,12 +44,12 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                     XConnectedExtreme = new Range<X>(xConnectedExtreme.Min, xItem);
                 } //else if
             } //else
+            if (yBitMask != 0xFFFFFFFFFFFFFFFF)
+            {
+                yItem = yCalculator.MaskValue(yItem, yBitMask);
+            } //if
             if (yValues.Count == 0)
             {
-                if (yBitMask != 0xFFFFFFFFFFFFFFFF)
-                {
-                    yItem = yCalculator.MaskValue(yItem, yBitMask);
-                } //if
                 YConnectedExtreme = new Range<Y>(yItem, yItem);
             } //if
             else
@@ -257,7 +257,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                             newXMax = value;
                     } //if
                 } //foreach
-                XConnectedExtreme = new Range<X>(newXMin, newXMax);
+                XConnectedExtreme = new Range<X>(xCalculator.MaskValue(newXMin, xBitMask), xCalculator.MaskValue(newXMax, xBitMask));
             } //else
         } //RescaleX
 
@@ -297,7 +297,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 } //foreach
                 // Unlike RescaleX, this writes the field and raises OnYConnectedExtremeChanged
                 // even when the range is unchanged.
-                yConnectedExtreme = new Range<Y>(newYMin, newYMax);
+                yConnectedExtreme = new Range<Y>(yCalculator.MaskValue(newYMin, yBitMask), yCalculator.MaskValue(newYMax, yBitMask));
                 OnYConnectedExtremeChanged();
             } //else
         } //RescaleY
