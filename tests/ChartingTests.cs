@@ -370,6 +370,13 @@ namespace TwinCAT.Scope2.Tests
                 s.Drag(s.Px(2, 8), s.Px(2.1, 7.9));
                 Assert.Null(zoom);
 
+                s.Chart.ScaleAfterZoom = true;
+                s.Drag(s.Px(2.1, 7.3), s.Px(5.9, 2.2));
+                Assert.True(zoom.AxisRanges[s.X].Min <= 2.1 && zoom.AxisRanges[s.X].Max >= 5.9);
+                Assert.Equal(1.5, zoom.AxisRanges[s.Y].Min, 9);
+                Assert.Equal(7.5, zoom.AxisRanges[s.Y].Max, 9);
+                s.Chart.ScaleAfterZoom = false;
+
                 s.Canvas.DefaultMouseMode = MouseMode.ZoomHorizontalOnly;
                 s.Drag(s.Px(3, 8), s.Px(7, 6));
                 Near(3, zoom.AxisRanges[s.X].Min); Near(7, zoom.AxisRanges[s.X].Max);
