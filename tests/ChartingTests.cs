@@ -381,6 +381,13 @@ namespace TwinCAT.Scope2.Tests
                 s.Drag(s.Px(3, 8), s.Px(7, 6));
                 Near(3, zoom.AxisRanges[s.X].Min); Near(7, zoom.AxisRanges[s.X].Max);
                 Near(0, zoom.AxisRanges[s.Y].Min); Near(10, zoom.AxisRanges[s.Y].Max);
+
+                zoom = null;
+                s.Mouse("OnMouseWheel", s.Px(5, 5), MouseButtons.None, -120);
+                for (int i = 0; i < 100 && zoom == null; i++) { System.Threading.Thread.Sleep(10); Application.DoEvents(); }
+                Near(5 - 5 / 0.9, zoom.AxisRanges[s.X].Min); Near(5 + 5 / 0.9, zoom.AxisRanges[s.X].Max);
+                Assert.Equal(10, zoom.AxisRanges[s.Y].Max);
+                Assert.Equal(10, s.X.DisplayRange.Max);
             }
         }
 
