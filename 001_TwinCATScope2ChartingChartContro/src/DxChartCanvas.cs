@@ -139,7 +139,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 				case SeriesTypes.Bar:
 					newSeries = new BarSeries(this);
 					break;
-				case SeriesTypes.StairLine:
+				case SeriesTypes.Stair:
 					newSeries = new StairLineSeries(this);
 					break;
 			}

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
+using Matrix = Microsoft.DirectX.Matrix;
 using System.Collections.Generic;
 using TwinCAT.Scope2.Charting.ChartingBase;
    
