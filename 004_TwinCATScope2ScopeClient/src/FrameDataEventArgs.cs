@@ -151,6 +151,7 @@ namespace TwinCAT.Scope2.ScopeClient
     }
     #endregion
 
+#if false // built from ScopeClient_ChannelOpertion.cs
     /// <summary>
     /// Typed channel frame; Values boxes every element into a new array on each read, so TValues
     /// avoids that cost.
@@ -209,4 +210,5 @@ namespace TwinCAT.Scope2.ScopeClient
         }
         #endregion
     }
+#endif
 }

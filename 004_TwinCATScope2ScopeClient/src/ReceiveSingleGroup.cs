@@ -348,7 +348,7 @@ namespace TwinCAT.Scope2.ScopeClient
             ScopeServerErrorCode de = ScopeServerErrorCode.GeneralError;
 
             if (err is AdsErrorException)
-                de = ((AdsErrorException)err).ErrorCode;
+                de = (ScopeServerErrorCode)((AdsErrorException)err).ErrorCode;
 
             FrameDataEventArgs evArgs = new FrameDataEventArgs(clientHandle, de);
 

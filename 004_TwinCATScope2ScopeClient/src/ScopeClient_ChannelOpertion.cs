@@ -236,6 +236,10 @@ namespace TwinCAT.Scope2.ScopeClient
         SERVERRESET = 9,
         SERVERTRIGGERSTOP = 10,
         OVERLOADSTOP = 11,
-        UNEXPECTEDSTOP = 12
+        UNEXPECTEDSTOP = 12,
+        NOCONNECTION = INVALID,
+        INIT = CONFIG,
+        ALIVE = CONNECTED,
+        DISPLAY = RECORD
     }
 }
