@@ -216,7 +216,8 @@ namespace TwinCAT.Scope2.ScopeClient
         StartRecordFailed = 48,
         StopRecordFailed = 49,
         SetTriggerStopTimeFailed = 50,
-        ServerInvalidProductLevel = 51
+        ServerInvalidProductLevel = 51,
+        unknownProject = 52
     }
 
     /// <summary>

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using TwinCAT.Scope2.Tools;
 using TwinCAT.Scope2.ScopeClient;
 using TwinCAT.Scope2.Communications;
-using TwinCAT.Scope2.Communications.Primitives;
 
 namespace TwinCAT.Scope2.View.ScopeViewControlLib
 {

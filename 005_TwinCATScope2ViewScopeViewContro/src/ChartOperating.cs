@@ -590,19 +590,19 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
 					break;
 				case MouseModes.ZOOM_X:
 					foreach(Chart chart in ParentChart.ChartControl.Charts)
-						chart.Canvas.DefaultMouseMode = MouseMode.ZoomX;
+						chart.Canvas.DefaultMouseMode = MouseMode.ZoomHorizontalOnly;
 					break;
 				case MouseModes.ZOOM_XY:
 					foreach (Chart chart in ParentChart.ChartControl.Charts)
-						chart.Canvas.DefaultMouseMode = MouseMode.ZoomXY;
+						chart.Canvas.DefaultMouseMode = MouseMode.Zoom;
 					break;
 				case MouseModes.PANNING_X:
 					foreach (Chart chart in ParentChart.ChartControl.Charts)
-						chart.Canvas.DefaultMouseMode = MouseMode.PanningX;
+						chart.Canvas.DefaultMouseMode = MouseMode.PanningHorizontalOnly;
 					break;
 				case MouseModes.PANNING_XY:
 					foreach(Chart chart in ParentChart.ChartControl.Charts)
-						chart.Canvas.DefaultMouseMode = MouseMode.PanningXY;
+						chart.Canvas.DefaultMouseMode = MouseMode.Panning;
 					break;
 			}
 			if (ActiveMouseModeChanged != null) {
@@ -873,7 +873,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
 				StartDisplayIntern();
 			} catch(Exception err) {
 				// An empty recording shows a message instead of going to the error handler.
-				if(err is	ScopeClientException && (err as ScopeClientException).ErrorCode == ScopeClientErrorCode.nullFileLength) {
+				if(err is	ScopeClientException && (err as ScopeClientException).ErrorCode == ScopeClientErrorCode.NoElementConnected) {
 					MessageBox.Show(ParentChart.ChartControl, Resources.Message_Text_ChartEmpty + (ParentChart.Name), Resources.Message_Caption_ChartEmpty, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				} else {
 					Errorhandler(err);
@@ -916,7 +916,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
 				StartDisplayIntern();
 			} catch(Exception err) {
 				failed = true;
-				if(err is	ScopeClientException && (err as ScopeClientException).ErrorCode == ScopeClientErrorCode.nullFileLength) {
+				if(err is	ScopeClientException && (err as ScopeClientException).ErrorCode == ScopeClientErrorCode.NoElementConnected) {
 					MessageBox.Show(ParentChart.ChartControl, Resources.Message_Text_ChartEmpty + (ParentChart.Name), Resources.Message_Caption_ChartEmpty, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				} else {
 					Errorhandler(err);

@@ -47,7 +47,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 			RemovedCursor = cursor;
 			// Horizontal is captured from the style at construction time. Later orientation
 			// changes are not reflected in these args.
-			Horizontal = cursor.Style.Orientation == CursorDirection.horizontal;
+			Horizontal = cursor.Style.Orientation == CursorDirection.Horizontal;
 		}
 
 		/// <summary>
@@ -659,7 +659,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 			try
 			{
 				ScopeViewControlCursor cursor = new ScopeViewControlCursor();
-				cursor.Style.Orientation = horizontal ? CursorDirection.horizontal : CursorDirection.vertical;
+				cursor.Style.Orientation = horizontal ? CursorDirection.Horizontal : CursorDirection.Vertical;
 				// A horizontal cursor marks a y value, so it goes into yCursor, and a vertical one
 				// goes into xCursor. Every cursor is kept in cursors and in exactly one of these
 				// two lists by orientation, and DeleteCursor relies on that.
@@ -706,7 +706,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 				// Orientation comes from the copied IScopeCursor, so the target list follows the
 				// stored style.
 				ScopeViewControlCursor scursor = new ScopeViewControlCursor(cursor);
-				if (scursor.Style.Orientation == CursorDirection.horizontal)
+				if (scursor.Style.Orientation == CursorDirection.Horizontal)
 					yCursor.Add(scursor);
 				else
 					xCursor.Add(scursor);
@@ -741,7 +741,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 				Boolean wasRemoved = cursors.Remove(cursor);
 				if (wasRemoved)
 				{
-					if (cursor.Style.Orientation == CursorDirection.horizontal)
+					if (cursor.Style.Orientation == CursorDirection.Horizontal)
 						yCursor.Remove(cursor);
 					else
 						xCursor.Remove(cursor);
@@ -854,7 +854,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 				foreach (Communications.IScopeCursor cursor in value)
 				{
 					ScopeViewControlCursor nCursor = new ScopeViewControlCursor(cursor);
-					if (nCursor.Style.Orientation == CursorDirection.vertical)
+					if (nCursor.Style.Orientation == CursorDirection.Vertical)
 						xCursor.Add(nCursor);
 					else
 						yCursor.Add(nCursor);

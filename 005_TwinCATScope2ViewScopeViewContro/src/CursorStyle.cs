@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Xml.Serialization;
-using TwinCAT.Utilities;
 using TwinCAT.Ads;
 using TwinCAT.Scope2.Communications;
 using TwinCAT.Scope2.Tools;

@@ -539,23 +539,23 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 {
                     startConnectionException = err;
                     connectedOK = false;
-                    // Only ConnectFailed wrapping ServerUnreachable (start the local server) or
-                    // SubSystemUnreachable (start the server on the target given in Tag) leads to
-                    // a server start. ChunnelHandleInvalid only warns and disconnects. Any other
+                    // Only ConnectServerFailed wrapping LocalScopeServerNotFound (start the local server) or
+                    // ScopeServerNotFound (start the server on the target given in Tag) leads to
+                    // a server start. NoElementConnected only warns and disconnects. Any other
                     // error is rethrown to the outer catch.
                     if (err is ScopeClientException)
                     {
                         ScopeClientException err1 = (ScopeClientException)err;
-                        if (err1.ErrorCode == ScopeClientErrorCode.ConnectFailed &&
+                        if (err1.ErrorCode == ScopeClientErrorCode.ConnectServerFailed &&
                             err1.InnerException != null &&
                             err1.InnerException is ScopeClientException)
                         {
                             ScopeClientException err2 = (ScopeClientException)err1.InnerException;
-                            if (err2.ErrorCode == ScopeClientErrorCode.ServerUnreachable)
+                            if (err2.ErrorCode == ScopeClientErrorCode.LocalScopeServerNotFound)
                             {
                                 startLocalServer = true;
                             }
-                            else if(err2.ErrorCode == ScopeClientErrorCode.SubSystemUnreachable)
+                            else if(err2.ErrorCode == ScopeClientErrorCode.ScopeServerNotFound)
                             {
                                 startRemoteServer = true;
                                 remoteTarget = (AmsNetId)err2.Tag;
@@ -568,7 +568,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                         }
                         // our Connection was working allready and we stoped recording, 
                         // so we don't want to do anything but showing the Error Message in this place
-                        else if( err1.ErrorCode == ScopeClientErrorCode.ChunnelHandleInvalid )
+                        else if( err1.ErrorCode == ScopeClientErrorCode.NoElementConnected )
                         {
                             MessageBox.Show(parentScope, (Resources.Message_Text_ScopeEmpty + parentScope.Title), Resources.Message_Caption_ScopeEmpty, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             DisConnect(true);
@@ -617,10 +617,10 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                                     {
                                         if (((ScopeClientException)err).InnerException is ScopeClientException)
                                         {
-                                            if (((ScopeClientException)(((ScopeClientException)err).InnerException)).ErrorCode == ScopeClientErrorCode.ServerUnreachable)
+                                            if (((ScopeClientException)(((ScopeClientException)err).InnerException)).ErrorCode == ScopeClientErrorCode.LocalScopeServerNotFound)
                                             {
                                             }
-                                            else if (((ScopeClientException)(((ScopeClientException)err).InnerException)).ErrorCode == ScopeClientErrorCode.SubSystemUnreachable)
+                                            else if (((ScopeClientException)(((ScopeClientException)err).InnerException)).ErrorCode == ScopeClientErrorCode.ScopeServerNotFound)
                                             {
                                                 // Remote Device found, but not this one
                                                 DisConnect(true);
@@ -667,7 +667,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                                     {
                                         if (((ScopeClientException)err).InnerException is ScopeClientException)
                                         {
-                                            if (((ScopeClientException)(((ScopeClientException)err).InnerException)).ErrorCode == ScopeClientErrorCode.SubSystemUnreachable)
+                                            if (((ScopeClientException)(((ScopeClientException)err).InnerException)).ErrorCode == ScopeClientErrorCode.ScopeServerNotFound)
                                             {
                                                 // Polling continues only while the same target is
                                                 // still unreachable. Any other target starts Connect
@@ -1176,10 +1176,10 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     if (err is ScopeClientException)
                     {
                         ScopeClientException scopeError = (ScopeClientException)err;
-                        if (scopeError.ErrorCode == ScopeClientErrorCode.ConnectFailed)
+                        if (scopeError.ErrorCode == ScopeClientErrorCode.ConnectServerFailed)
                         {
                             bool connectedOk = false;
-                            if (scopeError.InnerException != null && ((ScopeClientException)scopeError.InnerException).ErrorCode == ScopeClientErrorCode.ServerUnreachable)
+                            if (scopeError.InnerException != null && ((ScopeClientException)scopeError.InnerException).ErrorCode == ScopeClientErrorCode.LocalScopeServerNotFound)
                             {
                                 if (!StartLocalServer())
                                 {
@@ -1205,11 +1205,11 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                                             {
                                                 if (((ScopeClientException)mlt_scopeClientErr).InnerException is ScopeClientException)
                                                 {
-                                                    if (((ScopeClientException)(((ScopeClientException)mlt_scopeClientErr).InnerException)).ErrorCode == ScopeClientErrorCode.ServerUnreachable)
+                                                    if (((ScopeClientException)(((ScopeClientException)mlt_scopeClientErr).InnerException)).ErrorCode == ScopeClientErrorCode.LocalScopeServerNotFound)
                                                     {
                                                         // Try again ( wait 500 ms ) 
                                                     }
-                                                    else if (((ScopeClientException)(((ScopeClientException)mlt_scopeClientErr).InnerException)).ErrorCode == ScopeClientErrorCode.SubSystemUnreachable)
+                                                    else if (((ScopeClientException)(((ScopeClientException)mlt_scopeClientErr).InnerException)).ErrorCode == ScopeClientErrorCode.ScopeServerNotFound)
                                                     {
                                                         // Remote Device found, but not this one
                                                         DisConnect(true);

@@ -98,7 +98,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             }
             // A display group is requested from the server only when the scope is already in RUN
             // or a later state.
-            if (this.parentScope.State >= ScopeViewControlStates.RUN)
+            if (this.parentScope.State >= ScopeViewControlStates.RUNNING)
             {
                 this.SetSendGroup();
             }

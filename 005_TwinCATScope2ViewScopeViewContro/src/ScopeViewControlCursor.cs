@@ -97,13 +97,13 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             }
         }
 
-        void chartCursor_CursorValuesChanged(object sender, CursorChangedEventArgs e)
+        void chartCursor_CursorValuesChanged(object sender, Charting.ChartingBase.CursorChangedEventArgs e)
         {
             try
             {
                 if (e.CursorValues == null || e.CursorValues.Length == 0) return;
 
-                if (e.Direction == CursorDirection.time)
+                if (e.Direction == CursorDirection.Vertical)
                 {
                     // Only the first chart's cursor triggers time and channel evaluation, since
                     // all chart cursors are kept at the same position. This requires at least one
@@ -127,9 +127,9 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                                 parentCursorModule.RecordTimeFormat,
                                 parentCursorModule.ChartTimeFormat);
                         }
-                        // This relies on the OperatingState ordering: any state at or above
+                        // This relies on the ScopeViewControlStates ordering: any state at or above
                         // Running allows picking channel data.
-                        if (parentCursorModule.ParentChart.ParentScope.State >= OperatingState.Running)
+                        if (parentCursorModule.ParentChart.ParentScope.State >= ScopeViewControlStates.RUNNING)
                         {
                             List<object> newChannelValues = new List<object>();
                             foreach (ScopeViewControlChannel chan in parentCursorModule.ParentChart.Channels)
@@ -241,7 +241,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     this.chartCursor.Remove(toRemove);
                     chart.Cursors.Remove(toRemove);
                     toRemove.PositionChanged -= new EventHandler(chartCursor_PositionChanged);
-                    toRemove.CursorValuesChanged -= new EventHandler<CursorChangedEventArgs>(chartCursor_CursorValuesChanged);
+                    toRemove.CursorValuesChanged -= new EventHandler<Charting.ChartingBase.CursorChangedEventArgs>(chartCursor_CursorValuesChanged);
                 }
             }
             catch (Exception ex)
@@ -264,7 +264,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 this.chartCursor.Add(newCursor);
                 chart.Cursors.Add(newCursor);
                 newCursor.PositionChanged += new EventHandler(chartCursor_PositionChanged);
-                newCursor.CursorValuesChanged += new EventHandler<CursorChangedEventArgs>(chartCursor_CursorValuesChanged);
+                newCursor.CursorValuesChanged += new EventHandler<Charting.ChartingBase.CursorChangedEventArgs>(chartCursor_CursorValuesChanged);
 
                 // After the Add above, chartCursor[0] always exists. The new cursor starts at the
                 // shared position, which may fire the position sync.
@@ -357,7 +357,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     chart.Cursors.Add(newCursor); //add graphics class of cursor to the surface
                     chartCursor.Add(newCursor); //save the graphics class
                     newCursor.PositionChanged += new EventHandler(chartCursor_PositionChanged);
-                    newCursor.CursorValuesChanged += new EventHandler<CursorChangedEventArgs>(chartCursor_CursorValuesChanged);
+                    newCursor.CursorValuesChanged += new EventHandler<Charting.ChartingBase.CursorChangedEventArgs>(chartCursor_CursorValuesChanged);
                 }
 
                 parentCursorModule.ParentChart.ChartControl.ChartAdded += new EventHandler<ChartElementEventArgs>(this.ChartControl_ChartAdded);
@@ -420,7 +420,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 
                 // Y cursors are looked up in YCursor. Every other orientation is looked up in
                 // XCursor.
-                if (style.Orientation == CursorDirection.y)
+                if (style.Orientation == CursorDirection.Horizontal)
                 {
                     for (int i = 0; i < parentCursorModule.YCursor.Count; i++)
                     {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Forms;
 using TwinCAT.Ads;
 using TwinCAT.PlugInFramework;
-using TwinCAT.Scope2.View.Controls;
 using TwinCAT.Scope2.ScopeClient;
 using TwinCAT.Scope2.Communications;
 using TwinCAT.Scope2.Tools;

@@ -73,10 +73,10 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
         {
             try
             {
-                // Resets on every state at or below READY, so this relies on the enum order of
+                // Resets on every state at or below CONNECTED, so this relies on the enum order of
                 // ScopeViewControlStates; reordering its members changes which transitions clear
                 // the trigger states.
-                if (e.NewState <= ScopeViewControlStates.READY)
+                if (e.NewState <= ScopeViewControlStates.CONNECTED)
                 {
                     foreach (ScopeViewControlTriggerGroup t in triggerGroups)
                         t.ResetTriggerStates();

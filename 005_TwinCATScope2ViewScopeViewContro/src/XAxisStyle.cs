@@ -80,8 +80,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 
                 // fix scale...
                 Autoscale = false,                  
-			    ScaleMode = ScaleModes.Default,
-                LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.Long
+			    ScaleMode = ScaleModes.AutoGrowOnly,
+                LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.NumericLarge
             };
         }
 
@@ -109,8 +109,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 
             // fix scale...
             chartAxis.Autoscale = false;  
-            chartAxis.ScaleMode = ScaleModes.Default;
-            chartAxis.LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.Long;
+            chartAxis.ScaleMode = ScaleModes.AutoGrowOnly;
+            chartAxis.LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.NumericLarge;
         }
     #endregion
 
@@ -163,7 +163,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     foreach(Axis chartaxis in chart.XAxes)
                     {
                         chartaxis.Autoscale			= false;                  
-                        chartaxis.ScaleMode			= ScaleModes.Default;
+                        chartaxis.ScaleMode			= ScaleModes.AutoGrowOnly;
 
                         chartaxis.Color				= color;
                         chartaxis.Grid.Visible		= useGrid;

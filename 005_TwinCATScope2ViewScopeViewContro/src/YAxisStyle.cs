@@ -1,6 +1,5 @@
 using System;
 
-using TwinCAT.Scope2.Charting.ChartControlLib;
 using TwinCAT.Scope2.Charting.ChartingBase;
 using TwinCAT_Ads = TwinCAT.Scope2.Communications;
 
@@ -341,7 +340,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib {
 
                     // The scale mode is set before the autoscale flag, matching the order used in
                     // the manual branch.
-                    parentAxis.ChartAxis.ScaleMode = ScaleModes.IncreasingTick;
+                    parentAxis.ChartAxis.ScaleMode = ScaleModes.AutoGrowOnly;
                     parentAxis.ChartAxis.Autoscale = autoscale;
                 }
                 else {
@@ -356,7 +355,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib {
                     // range.
                     foreach (ScopeViewControlChannel c in parentAxis.Channels)
                         c.ChartChannel.YGrowOnly = false;
-                    parentAxis.ChartAxis.ScaleMode = ScaleModes.Manual;
+                    parentAxis.ChartAxis.ScaleMode = ScaleModes.MinMax;
                     parentAxis.ChartAxis.Autoscale = autoscale;
                     
                 }
@@ -773,7 +772,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib {
             chartAxis.SubGrid.SubDivisions = subDivisions;
             chartAxis.Logarithmic = logarithmic;
             chartAxis.Autoscale = autoscale;
-            chartAxis.ScaleMode = autoscale ? ScaleModes.IncreasingTick : ScaleModes.Manual;
+            chartAxis.ScaleMode = autoscale ? ScaleModes.AutoGrowOnly : ScaleModes.MinMax;
             // The manual range is only pushed in manual mode; in autoscale mode the axis keeps its
             // computed range.
             if (!autoscale) {

@@ -19,5 +19,7 @@ namespace TwinCAT.Scope2.Tools
         public void TraceError(string format, params object[] args) => TraceEvent(TraceEventType.Error, Id, format, args);
 
         public void TraceError(Exception ex) => TraceError(ex.ToString());
+
+        public void TraceVerbose(string message) => TraceEvent(TraceEventType.Verbose, Id, message);
     }
 }
