@@ -86,16 +86,23 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             set { toolStrip.ImageScalingSize = value; }
         }
 
+        /// <summary>The font size of the tool strip; 0 keeps the default font.</summary>
         public float ToolStripFontSize
         {
             get { return toolStrip.Font.Size; }
-            set { toolStrip.Font = new Font(toolStrip.Font.FontFamily, value); }
+            set { SetFontSize(toolStrip, value); }
         }
 
+        /// <summary>The font size of the time strip; 0 keeps the default font.</summary>
         public float TimeStripFontSize
         {
             get { return timeStrip.Font.Size; }
-            set { timeStrip.Font = new Font(timeStrip.Font.FontFamily, value); }
+            set { SetFontSize(timeStrip, value); }
+        }
+
+        private static void SetFontSize(ToolStrip strip, float size)
+        {
+            strip.Font = size > 0 ? new Font(strip.Font.FontFamily, size) : null;
         }
 
         public ButtonsEnabled EnabledButtons

@@ -119,7 +119,11 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
         public Color[] ChartColorTable { get; set; } = { Color.White, Color.Gainsboro };
         public Color[] AxisColorTable { get; set; } = { Color.Black, Color.DimGray, Color.SteelBlue, Color.DarkGreen };
         public Color[] CursorColorTable { get; set; } = { Color.DarkOrange, Color.Purple, Color.Teal, Color.Brown };
-        public Color[] ChannelColorTable { get; set; } = { Color.Red, Color.Blue, Color.Green, Color.DarkOrange, Color.Magenta, Color.DarkCyan, Color.Olive, Color.SaddleBrown };
+        public Color[] ChannelColorTable { get; set; } =
+        {
+            Color.Red, Color.Blue, Color.Green, Color.DarkOrange, Color.Magenta, Color.DarkCyan, Color.Olive, Color.SaddleBrown,
+            Color.Crimson, Color.RoyalBlue, Color.SeaGreen, Color.Goldenrod, Color.MediumVioletRed, Color.Teal, Color.OliveDrab, Color.Sienna
+        };
 
         [DefaultValue(false)]
         public bool UnsafedChanges
