@@ -8,7 +8,7 @@ namespace TwinCAT.Ads
     {
         internal abstract byte[] ReadWrite(TcAdsClient client, int indexGroup, int indexOffset, byte[] data, int readLength);
 
-        internal virtual int AddNotification(TcAdsClient client, int indexGroup, int indexOffset, int length)
+        internal virtual int AddNotification(TcAdsClient client, int indexGroup, int indexOffset, int length, int cycleTime)
             => throw new AdsErrorException(AdsErrorCode.DeviceServiceNotSupported);
 
         internal virtual void DeleteNotification(TcAdsClient client, int notificationHandle) { }

@@ -43,7 +43,7 @@ namespace TwinCAT.Ads
 
         int Answer(int indexGroup, int indexOffset, AdsStream readStream, byte[] data)
         {
-            byte[] answer = Target.ReadWrite(this, indexGroup, indexOffset, data, (int)readStream.Length);
+            byte[] answer = Target.ReadWrite(this, indexGroup, indexOffset, data, (int)readStream.Length) ?? new byte[0];
             int length = Math.Min(answer.Length, (int)readStream.Length);
             readStream.Position = 0;
             readStream.Write(answer, 0, length);
@@ -52,7 +52,7 @@ namespace TwinCAT.Ads
         }
 
         public int AddDeviceNotification(int indexGroup, int indexOffset, AdsStream dataStream, AdsTransMode transMode, int cycleTime, int maxDelay, object userData)
-            => Target.AddNotification(this, indexGroup, indexOffset, (int)dataStream.Length);
+            => Target.AddNotification(this, indexGroup, indexOffset, (int)dataStream.Length, cycleTime);
 
         public void DeleteDeviceNotification(int notificationHandle) => Target.DeleteNotification(this, notificationHandle);
 

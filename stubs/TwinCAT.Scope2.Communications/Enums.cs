@@ -40,14 +40,14 @@ namespace TwinCAT.Scope2.Communications
 
     public enum ScopeServerState
     {
-        POWERON = 1,
-        CONNECTED = 2,
-        RUNNING = 3,
-        RECORD = 4,
-        REPLY = 5,
-        SERVERRESET = 6,
-        OVERLOADSTOP = 7,
-        UNEXPECTEDSTOP = 8
+        POWERON = 0,
+        CONNECTED = 1,
+        RUNNING = 2,
+        RECORD = 3,
+        REPLY = 4,
+        SERVERRESET = 5,
+        OVERLOADSTOP = 6,
+        UNEXPECTEDSTOP = 7
     }
 
     public enum ScopeServerProductLevel : ushort { Unknown = 0 }
