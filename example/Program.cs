@@ -30,8 +30,10 @@ namespace ScopeViewExample
                 ScopeViewControlChart chart = scope.NewChart();
                 chart.Name = "Machine";
                 ScopeViewControlYAxis axis = chart.NewAxis();
-                axis.NewChannel("Sine", AmsNetId.Local, Port, Variable("MAIN.sine", 0));
-                axis.NewChannel("Ramp", AmsNetId.Local, Port, Variable("MAIN.ramp", 8));
+                // The stand-in device has no symbol table: the channels address the variables by
+                // index group and offset.
+                axis.NewChannel("Sine", AmsNetId.Local, Port, Variable("MAIN.sine", 0)).Acquisition.IsSymbolBased = false;
+                axis.NewChannel("Ramp", AmsNetId.Local, Port, Variable("MAIN.ramp", 8)).Acquisition.IsSymbolBased = false;
 
                 // The machine: every 10 ms the two variables get their new values.
                 Stopwatch clock = Stopwatch.StartNew();
@@ -47,6 +49,11 @@ namespace ScopeViewExample
                     machine.Start();
                     scope.Operating.StartRecord();
                 };
+                form.FormClosing += delegate
+                {
+                    machine.Stop();
+                    scope.Operating.DisConnect(true);
+                };
                 if (args.Length > 0)
                 {
                     Timer end = new Timer { Interval = int.Parse(args[0]) * 1000 };
@@ -54,8 +61,6 @@ namespace ScopeViewExample
                     end.Start();
                 }
                 Application.Run(form);
-                machine.Stop();
-                scope.Operating.DisConnect(true);
             }
         }
 

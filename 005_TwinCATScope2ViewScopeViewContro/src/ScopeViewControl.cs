@@ -264,6 +264,15 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             RunOnControlThread(delegate
             {
                 ScopeStateChanged?.Invoke(this, new ScopeViewControlStateChangedEventArgs(oldState, newState));
+                // Charts that start with the record show the live data from its beginning.
+                if (newState == ScopeViewControlStates.RECORD)
+                {
+                    foreach (ScopeViewControlChart chart in charts)
+                    {
+                        if (chart.Style.AutoStartOnRecord)
+                            chart.ChartOperating.StartDisplay();
+                    }
+                }
                 ReportStop(newState);
             });
         }

@@ -81,7 +81,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 // fix scale...
                 Autoscale = false,                  
 			    ScaleMode = ScaleModes.AutoGrowOnly,
-                LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.NumericLarge
+                LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.TimeSpan
             };
         }
 
@@ -110,7 +110,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             // fix scale...
             chartAxis.Autoscale = false;  
             chartAxis.ScaleMode = ScaleModes.AutoGrowOnly;
-            chartAxis.LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.NumericLarge;
+            chartAxis.LabelFormatType = TwinCAT.Scope2.Charting.ChartingBase.LabelFormatType.TimeSpan;
         }
     #endregion
 

@@ -74,7 +74,7 @@ namespace TwinCAT.Scope2.Communications
         RING = 1
     }
 
-    public enum scopeDisplayModes { Frame, ROLL, SWEEP, CHASE, chartFreeRecording }
+    public enum scopeDisplayModes { Frame, ROLL, SWEEP, CHASE, chartFreeRecording = ROLL }
 
     /// <summary>What a trigger group does when released; the server binds the groups in this order.</summary>
     public enum TriggerEventAction
