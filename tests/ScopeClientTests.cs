@@ -57,7 +57,8 @@ namespace TwinCAT.Scope2.Tests
             client.StartRecord();
             Thread.Sleep(300);
             WriteVariable(offset, 42);
-            Thread.Sleep(300);
+            long written = DateTime.UtcNow.ToFileTimeUtc();
+            Until(() => client.EndTime > written + 3000000);
             return client;
         }
 
@@ -109,15 +110,151 @@ namespace TwinCAT.Scope2.Tests
                 List<int> shown = new List<int>();
                 group.DisplayEvent += (s, e) => { if (!e.RefreshTimeOnly) lock (shown) shown.AddRange(Values(e)); };
                 group.BindChannel(channel);
-                group.SetDisplayWidth(10000000, 100);
+                group.SetDisplayWidth(RecordLength, 1000);
                 group.StartDisplay();
                 Assert.True(group.Live);
                 WriteVariable(16, 99);
                 Until(() => { lock (shown) return shown.Contains(99); });
                 lock (shown)
-                    Assert.Equal(new[] { 7, 42, 99 }, shown.Distinct());
+                    Assert.Equal(new[] { 7, 42, 99 }, shown.Distinct().ToArray());
                 group.StopDisplay();
                 client.StopRecord();
+            }
+        }
+
+        [Fact]
+        public void RecordedRangeIsBrowsed()
+        {
+            using (TcAdsScopeClient client = Record(24, out ClientChannel channel))
+            {
+                client.StopRecord();
+                DisplayGroup group = client.GetGroup(client.AddGroup(scopeDisplayModes.Frame));
+                List<DisplayFrameEventArgs> events = new List<DisplayFrameEventArgs>();
+                group.DisplayEvent += (s, e) => { if (!e.RefreshTimeOnly) lock (events) events.Add(e); };
+                group.BindChannel(channel);
+                group.SetDisplayWidth(client.EndTime - client.StartTime, 1000);
+                group.Goto(client.StartTime);
+                group.GetDisplay();
+                Until(() => { lock (events) return events.Count == 1; });
+                Assert.Equal(new[] { 7, 42 }, Values(events[0]).Distinct());
+                Assert.Equal(42, group.PickChannelData(channel, 0.9f));
+                Assert.Equal(7, group.PickChannelData(channel, 0f));
+
+                group.SetDisplayWidth(1000000, 100);
+                group.Goto(client.StartTime);
+                group.GetFrame(true, 500000);
+                Until(() => { lock (events) return events.Count == 2; });
+                DisplayFrameEventArgs.ChannelFrame frame = events[1].ChannelFrames[0];
+                Assert.NotEmpty(frame.Times);
+                Assert.All(frame.Times, t => Assert.InRange(t, client.StartTime + 1000000, client.StartTime + 1500000));
+                Assert.All(frame.Values, v => Assert.Equal(7, v));
+            }
+        }
+
+        [Fact]
+        public void ThresholdInTheValuesReleasesTheStopTrigger()
+        {
+            WriteVariable(32, 7);
+            using (TcAdsScopeClient client = Connect(RunMode.TimeRun, StopMode.RING))
+            {
+                ClientChannel channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(32), SampleTime);
+                TriggerGroup trigger = client.AddTriggerGroup(TriggerEventAction.StopClient);
+                TcAdsScopeClientSingleTriggerSet set = trigger.AddSingleTriggerSet(channel, TriggerCombineOptions.None, TriggerReleaseOptions.None, 40);
+                long released = 0;
+                trigger.TriggerReleasedEvent += (s, e) => released = e.Timestamp;
+                client.SetRecordMode(RecordLength);
+                client.StartRecord();
+                Thread.Sleep(300);
+                Assert.False(set.Released);
+                long written = DateTime.UtcNow.ToFileTimeUtc();
+                WriteVariable(32, 42);
+                Until(() => client.State == ScopeClientStates.REPLY);
+                Assert.True(set.Released);
+                Assert.InRange(released, written - 2 * SampleTime, written + 2000000);
+                Assert.Equal(released, client.TriggerStopTime);
+                Assert.Equal(released, client.EndTime);
+            }
+        }
+
+        [Fact]
+        public void SavedDataIsServedAgain()
+        {
+            string path = Path.GetTempFileName();
+            int fileHandle;
+            long start, end;
+            using (TcAdsScopeClient client = Record(40, out ClientChannel channel))
+            {
+                client.StopRecord();
+                fileHandle = channel.FileHandle;
+                start = client.StartTime;
+                end = client.EndTime;
+                using (FileStream file = File.Create(path))
+                {
+                    DataConfigFileHeader header = new DataConfigFileHeader(1);
+                    header.ChannelInfos[0].Handle = fileHandle;
+                    header.ToStream(file);
+                    file.Position = 0;
+                    BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true };
+                    Assert.True(client.SaveData(file, worker, new DoWorkEventArgs(null)));
+                }
+            }
+            WriteVariable(40, 0);
+            using (TcAdsScopeClient client = Connect(RunMode.LoadData, StopMode.RING, path))
+            {
+                ClientChannel channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(40, fileHandle: fileHandle), SampleTime);
+                client.SetRecordMode(RecordLength);
+                Assert.Equal(ScopeClientStates.REPLY, client.State);
+                Assert.Equal(start, client.StartTime);
+                Assert.InRange(client.EndTime, end - SampleTime, end);
+                DisplayGroup group = client.GetGroup(client.AddGroup(scopeDisplayModes.Frame));
+                group.BindChannel(channel);
+                group.SetDisplayWidth(client.EndTime - client.StartTime, 1000);
+                group.Goto(client.StartTime);
+                Assert.Equal(7, group.PickChannelData(channel, 0f));
+                Assert.Equal(42, group.PickChannelData(channel, 0.9f));
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void CallsInTheWrongStateAreRefused()
+        {
+            using (TcAdsScopeClient client = new TcAdsScopeClient())
+            {
+                client.AddTarget(AmsNetId.Local, false);
+                ScopeClientException notConnected = Assert.Throws<ScopeClientException>(
+                    () => client.AddChannel("variable", AmsNetId.Local, false, Variable(48), SampleTime));
+                Assert.Equal(ScopeClientErrorCode.ClientStateInvalid, notConnected.ErrorCode);
+                Assert.Equal(ScopeClientStates.CONFIG, notConnected.Tag);
+            }
+            using (TcAdsScopeClient client = Record(48, out ClientChannel channel))
+            {
+                ScopeClientException recording = Assert.Throws<ScopeClientException>(
+                    () => client.SaveData(null, new BackgroundWorker(), new DoWorkEventArgs(null)));
+                Assert.Equal(ScopeClientErrorCode.ClientStateInvalid, recording.ErrorCode);
+                Assert.Equal(ScopeClientStates.RECORD, recording.Tag);
+            }
+        }
+
+        [Fact]
+        public void ChannelErrorsBecomeScopeClientExceptions()
+        {
+            using (TcAdsScopeClient client = Connect(RunMode.TimeRun, StopMode.RING))
+            {
+                ScopeClientException unsupported = Assert.Throws<ScopeClientException>(
+                    () => client.AddChannel("dummy", AmsNetId.Local, false, Variable(56, Scope2DataType.DUMMY), SampleTime));
+                Assert.Equal(ScopeClientErrorCode.AddChannelFailed, unsupported.ErrorCode);
+                Assert.Equal(ScopeClientErrorCode.DataTypeNotSupported, ((ScopeClientException)unsupported.InnerException).ErrorCode);
+            }
+            using (TcAdsScopeClient client = Connect(RunMode.TimeRun, StopMode.RING))
+            {
+                ChannelDescription symbol = new ChannelDescription(Port, Scope2DataType.INT32, 4, 0, false, "MAIN.nCounter", false);
+                client.AddChannel("symbol", AmsNetId.Local, false, symbol, SampleTime);
+                ScopeClientException serverError = Assert.Throws<ScopeClientException>(() => client.SetRecordMode(RecordLength));
+                Assert.Equal(ScopeClientErrorCode.SetRecordModeFailed, serverError.ErrorCode);
+                ScopeClientException notFound = (ScopeClientException)serverError.InnerException;
+                Assert.Equal(ScopeClientErrorCode.SymbolnameNotFound, notFound.ErrorCode);
+                Assert.Contains("MAIN.nCounter", notFound.Message);
             }
         }
     }

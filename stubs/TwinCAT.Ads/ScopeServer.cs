@@ -53,7 +53,6 @@ namespace TwinCAT.Ads
         }
 
         readonly AdsDevice device;
-        readonly Timer timer;
         readonly Dictionary<int, Notification> notifications = new Dictionary<int, Notification>();
         readonly List<Action> outbox = new List<Action>();
         readonly object delivering = new object();
@@ -68,7 +67,7 @@ namespace TwinCAT.Ads
         internal ScopeServer(AdsDevice device)
         {
             this.device = device;
-            timer = new Timer(delegate { Tick(); }, null, TickTime, TickTime);
+            new Thread(() => { while (true) { Thread.Sleep(TickTime); Tick(); } }) { IsBackground = true }.Start();
         }
 
         static long Now() => DateTime.UtcNow.ToFileTimeUtc();
