@@ -1,4 +1,4 @@
-// Stand-in for the Communications library's scope serialization: a plain copy of an IScopeView that XmlSerializer writes and reads.
+// Stand-in for the Communications library's scope serialization: a plain copy of an IScopeView that XmlSerializer writes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
