@@ -293,7 +293,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 action();
         }
 
-        /// <summary>Tells why the server ended a run that the user did not stop.</summary>
+        /// <summary>Tells why the server broke off a run; a stop at the record's end or by a trigger is no error.</summary>
         private void ReportStop(ScopeViewControlStates newState)
         {
             switch (newState)
@@ -307,15 +307,9 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 case ScopeViewControlStates.SERVERRESET:
                     Report(Resources.Message_Caption_StateChanged_ServerReset, Resources.Message_Text_StateChanged_ServerReset);
                     break;
-                case ScopeViewControlStates.AUTOSTOP:
-                    Report(Resources.Message_Caption_StateChanged_ServerStop_TimeUp, productLevel == Scope2ProductLevel.DEMO ? Resources.Exception_Message_DemoTimeOut : Resources.Message_Text_StateChanged_ServerStop_TimeUp);
-                    break;
                 case ScopeViewControlStates.UNEXPECTEDSTOP:
                 case ScopeViewControlStates.OVERLOADSTOP:
                     Report(Resources.Message_Caption_StateChanged_ServerStop_Unexpected, Resources.Message_Text_StateChanged_ServerStop_Unexpected);
-                    break;
-                case ScopeViewControlStates.SERVERTRIGGERSTOP:
-                    Report(Resources.Message_Caption_StopByTrigger, Resources.Message_Text_StopByTrigger);
                     break;
             }
         }
