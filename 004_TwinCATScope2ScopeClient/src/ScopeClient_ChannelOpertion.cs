@@ -216,7 +216,8 @@ namespace TwinCAT.Scope2.ScopeClient
         StartRecordFailed = 48,
         StopRecordFailed = 49,
         SetTriggerStopTimeFailed = 50,
-        ServerInvalidProductLevel = 51
+        ServerInvalidProductLevel = 51,
+        unknownProject = 52
     }
 
     /// <summary>
@@ -236,6 +237,10 @@ namespace TwinCAT.Scope2.ScopeClient
         SERVERRESET = 9,
         SERVERTRIGGERSTOP = 10,
         OVERLOADSTOP = 11,
-        UNEXPECTEDSTOP = 12
+        UNEXPECTEDSTOP = 12,
+        NOCONNECTION = INVALID,
+        INIT = CONFIG,
+        ALIVE = CONNECTED,
+        DISPLAY = RECORD
     }
 }
