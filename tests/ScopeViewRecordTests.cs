@@ -73,6 +73,26 @@ namespace TwinCAT.Scope2.Tests
                 return written;
             }
 
+            /// <summary>Moves the time cursor to the given time of the shown window.</summary>
+            public void MoveTo(ScopeViewControlCursor cursor, long time)
+            {
+                cursor.MoveCursor(-100000);
+                int width = Descendants(Form).OfType<ChartCanvasBase>().First().Width;
+                cursor.MoveCursor((int)((time - cursor.StatusTimes.AbsolutePosition) * width / Ops.DisplayWidth));
+            }
+
+            /// <summary>Clicks the button of the chart's tool strip that has the given text.</summary>
+            public void Click(string text)
+            {
+                foreach (ToolStrip strip in Descendants(Form).OfType<ToolStrip>())
+                    foreach (ToolStripItem item in strip.Items)
+                        if (item.Text == text)
+                            item.PerformClick();
+            }
+
+            static IEnumerable<Control> Descendants(Control control)
+                => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
             public void Dispose()
             {
                 Scope.Operating.DisConnect(true);
@@ -99,6 +119,54 @@ namespace TwinCAT.Scope2.Tests
 
                 rig.Scope.Operating.DisConnect(true);
                 Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
+                Assert.Empty(rig.Errors);
+            }
+        }
+
+        [Fact]
+        public void CursorShowsTheValueWrittenAtItsTimeWithTheChannelStyleApplied()
+        {
+            using (Rig rig = new Rig())
+            {
+                long written = rig.Record();
+                rig.Scope.Operating.StopRecord();
+                rig.Until(() => rig.Scope.State == ScopeViewControlStates.REPLY);
+                rig.Click("Whole record");
+                CursorModule cursors = rig.Chart.CursorModule;
+                ScopeViewControlCursor time = cursors.NewCursor(false);
+                ScopeViewControlCursor level = cursors.NewCursor(true);
+                Assert.Equal(new[] { time }, cursors.XCursor);
+                Assert.Equal(new[] { level }, cursors.YCursor);
+
+                time.MoveCursor(-10000);
+                rig.Until(() => time.ChannelValues.Count == 1);
+                Assert.Equal(7, time.ChannelValues[0]);
+                Assert.True(time.StatusTimes.AbsolutePosition < written);
+                long shown = time.StatusTimes.AbsolutePosition;
+                rig.MoveTo(time, written + 1000000);
+                Assert.InRange(time.StatusTimes.AbsolutePosition, written + 500000, written + 1500000);
+                Assert.Equal(time.StatusTimes.AbsolutePosition - shown, time.StatusTimes.ChartPosition);
+                Assert.Equal(time.StatusTimes.AbsolutePosition - rig.Scope.Operating.StatusTimes.StartRecord, time.StatusTimes.RelativePosition);
+                Assert.Equal(42, time.ChannelValues[0]);
+
+                rig.Channel.Style.ScaleFactor = 2;
+                rig.Channel.Style.Offset = 1;
+                rig.Channel.Style.BitMask = 0x0F;
+                time.MoveCursor(1);
+                Assert.Equal((42 & 0x0F) * 2 + 1, time.ChannelValues[0]);
+
+                YAxisStyle axis = rig.Chart.Axes[0].Style;
+                axis.AutoScale = false;
+                axis.AxisMin = -10;
+                axis.AxisMax = 50;
+                level.MoveCursor(10000);
+                Assert.Equal(new[] { 50.0 }, level.AxesValues);
+
+                Assert.Same(time, cursors.DeleteXCursor());
+                Assert.Same(level, cursors.DeleteYCursor());
+                Assert.Null(cursors.DeleteXCursor());
+                Assert.False(cursors.DeleteCursor(time));
+                Assert.Empty(cursors.Cursors);
                 Assert.Empty(rig.Errors);
             }
         }

@@ -753,7 +753,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 				{
 					CursorRemovedEvent(this, new CursorEventArgs(cursor));
 				}
-				cursor.AxesValuesChanged -= new EventHandler(newCursor_PositionChanged);
+				cursor.PositionChanged -= new EventHandler(newCursor_PositionChanged);
 				return wasRemoved;
 			}
 			catch (Exception err) { Errorhandler(err); return false; }
