@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using TwinCAT.Ads;
@@ -80,6 +82,27 @@ namespace TwinCAT.Scope2.Tests
                 int width = Descendants(Form).OfType<ChartCanvasBase>().First().Width;
                 cursor.MoveCursor((int)((time - cursor.StatusTimes.AbsolutePosition) * width / Ops.DisplayWidth));
             }
+
+            public ChartControl ChartControl => Descendants(Form).OfType<ChartControl>().First();
+
+            /// <summary>The time range the chart shows.</summary>
+            public ValueRange Window => ChartControl.Charts[0].XAxes[0].DisplayRange;
+
+            /// <summary>Drags the mouse over the canvas between the given fractions of its width, at half height.</summary>
+            public void Drag(double from, double to)
+            {
+                ChartCanvasBase canvas = ChartControl.Charts[0].Canvas;
+                Rectangle r = canvas.CanvasRect;
+                Point a = new Point(r.Left + (int)(from * r.Width), r.Top + r.Height / 3), b = new Point(r.Left + (int)(to * r.Width), r.Top + 2 * r.Height / 3);
+                Mouse(canvas, "OnMouseMove", a, MouseButtons.None);
+                Mouse(canvas, "OnMouseDown", a, MouseButtons.Left);
+                Mouse(canvas, "OnMouseMove", b, MouseButtons.Left);
+                Mouse(canvas, "OnMouseUp", b, MouseButtons.Left);
+            }
+
+            static void Mouse(Control canvas, string handler, Point p, MouseButtons button)
+                => typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(canvas, new object[] { new MouseEventArgs(button, 1, p.X, p.Y, 0) });
 
             /// <summary>Clicks the button of the chart's tool strip that has the given text.</summary>
             public void Click(string text)
@@ -167,6 +190,80 @@ namespace TwinCAT.Scope2.Tests
                 Assert.Null(cursors.DeleteXCursor());
                 Assert.False(cursors.DeleteCursor(time));
                 Assert.Empty(cursors.Cursors);
+                Assert.Empty(rig.Errors);
+            }
+        }
+    
+        [Fact]
+        public void NavigatesTheRecordedData()
+        {
+            using (Rig rig = new Rig())
+            {
+                long written = rig.Record();
+                ChartOperating ops = rig.Ops;
+                rig.Scope.Operating.StopAllDisplays();
+                Assert.False(ops.Live);
+                rig.Until(() => rig.Scope.Operating.StatusTimes.RecordEnd > written + 3000000);
+                int count = rig.Graph.Count;
+                rig.Until(() => rig.Scope.Operating.StatusTimes.RecordEnd > written + 5000000);
+                Assert.Equal(count, rig.Graph.Count);
+                rig.Scope.Operating.StartAllDisplays();
+                Assert.True(ops.Live);
+                rig.Until(() => rig.Graph.Count > count);
+
+                rig.Until(() => rig.Scope.Operating.StatusTimes.RecordEnd > written + 8000000);
+                rig.Scope.Operating.StopRecord();
+                rig.Until(() => rig.Scope.State == ScopeViewControlStates.REPLY);
+                long start = rig.Scope.Operating.StatusTimes.StartRecord, end = rig.Scope.Operating.StatusTimes.RecordEnd;
+                ops.DisplayWidth = 2000000;
+                ops.Goto(0);
+                rig.Until(() => rig.Window.Min == start && rig.Window.Difference == 2000000);
+                Assert.Equal(7, rig.Graph.YValues[0]);
+                ops.Scroll(Direction.Forward);
+                rig.Until(() => rig.Window.Min == start + 200000);
+                ops.ScrollBig(Direction.Forward);
+                rig.Until(() => rig.Window.Min == start + 2200000);
+                ops.Scroll(Direction.Reverse);
+                rig.Until(() => rig.Window.Min == start + 2000000);
+                ops.UndoTimePositionChange();
+                rig.Until(() => rig.Window.Min == start);
+                ops.RedoTimePositionChange();
+                rig.Until(() => rig.Window.Min == start + 2000000);
+                Assert.True(ops.UndoPossible);
+                Assert.False(ops.RedoPossible);
+
+                ops.ActiveMouseMode = MouseModes.ZOOM_X;
+                Axis y = rig.ChartControl.Charts[0].YAxes[0];
+                ValueRange yRange = y.DisplayRange;
+                rig.Drag(0.25, 0.75);
+                rig.Until(() => rig.Window.Difference == 1000000);
+                Assert.InRange(rig.Window.Min - start, 2480000, 2520000);
+                Assert.Equal(yRange.Max, y.DisplayRange.Max);
+                ops.ActiveMouseMode = MouseModes.PANNING_X;
+                rig.Drag(0.5, 0.25);
+                rig.Until(() => rig.Window.Min - start > 2700000);
+                Assert.InRange(rig.Window.Min - start, 2730000, 2770000);
+
+                ops.ActiveMouseMode = MouseModes.ZOOM_XY;
+                rig.Drag(0.25, 0.75);
+                rig.Until(() => rig.Window.Difference == 500000);
+                Assert.InRange(rig.Window.Min - start, 2980000, 3020000);
+                ValueRange zoomed = y.DisplayRange;
+                Assert.InRange(zoomed.Min, yRange.Min + 1, yRange.Max / 2);
+                Assert.InRange(zoomed.Max, yRange.Max / 2, yRange.Max - 1);
+                ops.ActiveMouseMode = MouseModes.PANNING_XY;
+                rig.Drag(0.5, 0.25);
+                rig.Until(() => rig.Window.Min - start > 3100000);
+                Assert.True(y.DisplayRange.Min > zoomed.Min);
+                ops.UndoTimePositionChange();
+                rig.Until(() => rig.Window.Min - start < 3050000);
+                Assert.Equal(zoomed.Min, y.DisplayRange.Min);
+
+                rig.Click("Whole record");
+                rig.Until(() => rig.Window.Min == start && rig.Window.Difference >= end - start);
+                rig.Graph.ClearValues();
+                ops.RenewDisplay();
+                rig.Until(() => rig.Graph.Count > 0);
                 Assert.Empty(rig.Errors);
             }
         }

@@ -1064,7 +1064,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
                     }
                     display.GetFrame(true, shifttime);
                     // Marked as scroll, so consecutive scroll entries merge into one.
-                    AddTimePosChange(new PositionTimeChangeset(this.displayWidth, this.positionAbsolute, true));
+                    AddTimePosChange(new PositionTimeChangeset(this.displayWidth, display.Position, true));
                 } else {
                     // Scrolling before startTime jumps to startTime.
                     if (positionOffset - shifttime < 0) {
@@ -1077,7 +1077,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
                             return;
                     }
                     display.GetFrame(false, shifttime);
-                    AddTimePosChange(new PositionTimeChangeset(this.displayWidth, this.positionAbsolute, true));
+                    AddTimePosChange(new PositionTimeChangeset(this.displayWidth, display.Position, true));
                 }
 			} catch(Exception err) {
 				Errorhandler(err);
