@@ -267,5 +267,24 @@ namespace TwinCAT.Scope2.Tests
                 Assert.Empty(rig.Errors);
             }
         }
+    
+        [Fact]
+        public void ChartBitmapShowsTheRecordedCurve()
+        {
+            using (Rig rig = new Rig())
+            {
+                rig.Record();
+                rig.Channel.Style.LineWidth = 3;
+                using (Bitmap bitmap = rig.Chart.GetBitmapOfChart())
+                {
+                    Control panel = rig.ChartControl.Parent;
+                    Assert.Equal(panel.Size, bitmap.Size);
+                    Rectangle canvas = panel.RectangleToClient(rig.ChartControl.Charts[0].Canvas.RectangleToScreen(rig.ChartControl.Charts[0].Canvas.CanvasRect));
+                    int line = rig.Channel.Style.LineColor.ToArgb();
+                    Assert.Contains(Enumerable.Range(canvas.Left, canvas.Width), x => Enumerable.Range(canvas.Top, canvas.Height).Any(y => bitmap.GetPixel(x, y).ToArgb() == line));
+                }
+                Assert.Empty(rig.Errors);
+            }
+        }
     }
 }

@@ -140,6 +140,30 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             return button;
         }
 
+        /// <summary>
+        /// Draws the panel with the controls it holds into the bitmap: Mono's DrawToBitmap paints
+        /// a control without its children, and the chart's image needs the strips and the chart.
+        /// </summary>
+        internal new void DrawToBitmap(Bitmap bitmap, Rectangle targetBounds)
+        {
+            base.DrawToBitmap(bitmap, targetBounds);
+            DrawChildren(this, bitmap, targetBounds.Location);
+        }
+
+        private static void DrawChildren(Control parent, Bitmap bitmap, Point origin)
+        {
+            // The last child is the lowest in the z-order, so it is drawn first.
+            for (int i = parent.Controls.Count - 1; i >= 0; i--)
+            {
+                Control child = parent.Controls[i];
+                if (!child.Visible)
+                    continue;
+                Rectangle bounds = new Rectangle(origin.X + child.Left, origin.Y + child.Top, child.Width, child.Height);
+                child.DrawToBitmap(bitmap, bounds);
+                DrawChildren(child, bitmap, bounds.Location);
+            }
+        }
+
         private void ShowTimes()
         {
             ChartOperating ops = parentChart.ChartOperating;
