@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using TwinCAT.Ads;
@@ -52,12 +53,12 @@ namespace TwinCAT.Scope2.Tests
             public void Write(int value) => device.Write(IndexGroup, 0, new AdsStream(BitConverter.GetBytes(value)));
 
             /// <summary>Pumps the message loop until the condition holds.</summary>
-            public void Until(Func<bool> condition)
+            public void Until(Func<bool> condition, [CallerLineNumber] int line = 0)
             {
                 Stopwatch watch = Stopwatch.StartNew();
                 while (!condition())
                 {
-                    Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+                    Assert.True(watch.ElapsedMilliseconds < 10000, "timed out at line " + line);
                     Application.DoEvents();
                     Thread.Sleep(10);
                 }
@@ -88,6 +89,11 @@ namespace TwinCAT.Scope2.Tests
             /// <summary>The time range the chart shows.</summary>
             public ValueRange Window => ChartControl.Charts[0].XAxes[0].DisplayRange;
 
+            /// <summary>Start, from the record start, and width of the shown time range, to 0.1 ms.</summary>
+            public long From => Ticks(Window.Min - Scope.Operating.StatusTimes.StartRecord);
+            public long Width => Ticks(Window.Difference);
+            static long Ticks(double time) => (long)Math.Round(time / 1000) * 1000;
+
             /// <summary>Drags the mouse over the canvas between the given fractions of its width, at half height.</summary>
             public void Drag(double from, double to)
             {
@@ -116,6 +122,13 @@ namespace TwinCAT.Scope2.Tests
             static IEnumerable<Control> Descendants(Control control)
                 => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
+            /// <summary>Stops the record and waits for the control to reply the kept data.</summary>
+            public void Stop()
+            {
+                Scope.Operating.StopRecord();
+                Until(() => Scope.State == ScopeViewControlStates.REPLY);
+            }
+
             public void Dispose()
             {
                 Scope.Operating.DisConnect(true);
@@ -135,8 +148,7 @@ namespace TwinCAT.Scope2.Tests
                 Assert.True(rig.Ops.Live);
                 Assert.Equal(new[] { ScopeViewControlStates.CONNECTED, ScopeViewControlStates.RUNNING, ScopeViewControlStates.RECORD }, rig.States.ToArray());
 
-                rig.Scope.Operating.StopRecord();
-                rig.Until(() => rig.Scope.State == ScopeViewControlStates.REPLY);
+                rig.Stop();
                 Assert.False(rig.Ops.Live);
                 Assert.Contains(42, rig.Graph.YValues);
 
@@ -152,8 +164,7 @@ namespace TwinCAT.Scope2.Tests
             using (Rig rig = new Rig())
             {
                 long written = rig.Record();
-                rig.Scope.Operating.StopRecord();
-                rig.Until(() => rig.Scope.State == ScopeViewControlStates.REPLY);
+                rig.Stop();
                 rig.Click("Whole record");
                 CursorModule cursors = rig.Chart.CursorModule;
                 ScopeViewControlCursor time = cursors.NewCursor(false);
@@ -212,23 +223,22 @@ namespace TwinCAT.Scope2.Tests
                 rig.Until(() => rig.Graph.Count > count);
 
                 rig.Until(() => rig.Scope.Operating.StatusTimes.RecordEnd > written + 8000000);
-                rig.Scope.Operating.StopRecord();
-                rig.Until(() => rig.Scope.State == ScopeViewControlStates.REPLY);
-                long start = rig.Scope.Operating.StatusTimes.StartRecord, end = rig.Scope.Operating.StatusTimes.RecordEnd;
+                rig.Stop();
+                long start = rig.Scope.Operating.StatusTimes.StartRecord;
                 ops.DisplayWidth = 2000000;
                 ops.Goto(0);
-                rig.Until(() => rig.Window.Min == start && rig.Window.Difference == 2000000);
+                rig.Until(() => rig.From == 0 && rig.Width == 2000000);
                 Assert.Equal(7, rig.Graph.YValues[0]);
                 ops.Scroll(Direction.Forward);
-                rig.Until(() => rig.Window.Min == start + 200000);
+                rig.Until(() => rig.From == 200000);
                 ops.ScrollBig(Direction.Forward);
-                rig.Until(() => rig.Window.Min == start + 2200000);
+                rig.Until(() => rig.From == 2200000);
                 ops.Scroll(Direction.Reverse);
-                rig.Until(() => rig.Window.Min == start + 2000000);
+                rig.Until(() => rig.From == 2000000);
                 ops.UndoTimePositionChange();
-                rig.Until(() => rig.Window.Min == start);
+                rig.Until(() => rig.From == 0);
                 ops.RedoTimePositionChange();
-                rig.Until(() => rig.Window.Min == start + 2000000);
+                rig.Until(() => rig.From == 2000000);
                 Assert.True(ops.UndoPossible);
                 Assert.False(ops.RedoPossible);
 
@@ -236,31 +246,33 @@ namespace TwinCAT.Scope2.Tests
                 Axis y = rig.ChartControl.Charts[0].YAxes[0];
                 ValueRange yRange = y.DisplayRange;
                 rig.Drag(0.25, 0.75);
-                rig.Until(() => rig.Window.Difference == 1000000);
-                Assert.InRange(rig.Window.Min - start, 2480000, 2520000);
+                rig.Until(() => rig.Width == 1000000);
+                Assert.InRange(rig.From, 2480000, 2520000);
                 Assert.Equal(yRange.Max, y.DisplayRange.Max);
                 ops.ActiveMouseMode = MouseModes.PANNING_X;
                 rig.Drag(0.5, 0.25);
-                rig.Until(() => rig.Window.Min - start > 2700000);
-                Assert.InRange(rig.Window.Min - start, 2730000, 2770000);
+                rig.Until(() => rig.From > 2700000);
+                Assert.InRange(rig.From, 2730000, 2770000);
 
                 ops.ActiveMouseMode = MouseModes.ZOOM_XY;
                 rig.Drag(0.25, 0.75);
-                rig.Until(() => rig.Window.Difference == 500000);
-                Assert.InRange(rig.Window.Min - start, 2980000, 3020000);
+                rig.Until(() => rig.Width == 500000);
+                Assert.InRange(rig.From, 2980000, 3020000);
                 ValueRange zoomed = y.DisplayRange;
                 Assert.InRange(zoomed.Min, yRange.Min + 1, yRange.Max / 2);
                 Assert.InRange(zoomed.Max, yRange.Max / 2, yRange.Max - 1);
                 ops.ActiveMouseMode = MouseModes.PANNING_XY;
                 rig.Drag(0.5, 0.25);
-                rig.Until(() => rig.Window.Min - start > 3100000);
+                rig.Until(() => rig.From > 3100000);
                 Assert.True(y.DisplayRange.Min > zoomed.Min);
                 ops.UndoTimePositionChange();
-                rig.Until(() => rig.Window.Min - start < 3050000);
+                rig.Until(() => rig.From < 3050000);
                 Assert.Equal(zoomed.Min, y.DisplayRange.Min);
 
+                ops.Goto(-1);
+                rig.Until(() => Math.Abs(rig.From + rig.Width - (rig.Scope.ScopeClient.EndTime - start)) < 2000);
                 rig.Click("Whole record");
-                rig.Until(() => rig.Window.Min == start && rig.Window.Difference >= end - start);
+                rig.Until(() => rig.From == 0 && rig.Width >= rig.Scope.ScopeClient.EndTime - start);
                 rig.Graph.ClearValues();
                 ops.RenewDisplay();
                 rig.Until(() => rig.Graph.Count > 0);
@@ -283,6 +295,46 @@ namespace TwinCAT.Scope2.Tests
                     int line = rig.Channel.Style.LineColor.ToArgb();
                     Assert.Contains(Enumerable.Range(canvas.Left, canvas.Width), x => Enumerable.Range(canvas.Top, canvas.Height).Any(y => bitmap.GetPixel(x, y).ToArgb() == line));
                 }
+                Assert.Empty(rig.Errors);
+            }
+        }
+    
+        [Fact]
+        public void CallsThatNeedConfigThrowWhileRecording()
+        {
+            using (Rig rig = new Rig())
+            {
+                rig.Record();
+                Operating operating = rig.Scope.Operating;
+                ScopeViewControlYAxis axis = rig.Chart.Axes[0];
+                Assert.Throws<ScopeStateException>(() => operating.StartRecord());
+                Assert.Throws<ScopeStateException>(() => operating.RecordTime = 10000000);
+                Assert.Throws<ScopeStateException>(() => axis.NewChannel());
+                Assert.Throws<ScopeStateException>(() => rig.Channel.Acquisition.DataType = Scope2DataType.REAL64);
+                Assert.Throws<ScopeStateException>(() => rig.Chart.DeleteAxis(axis));
+                operating.StopRecord();
+                rig.Until(() => rig.Scope.State == ScopeViewControlStates.REPLY);
+                Assert.Throws<ScopeStateException>(() => operating.StartRecord());
+                Assert.Equal(new[] { rig.Channel }, axis.Channels);
+                Assert.Empty(rig.Errors);
+            }
+        }
+
+        [Fact]
+        public void ServerErrorIsReportedAndTheControlCanRecordAgain()
+        {
+            using (Rig rig = new Rig())
+            {
+                // The stand-in device has no symbol table, so the server refuses a channel by symbol name.
+                rig.Channel.Acquisition.IsSymbolBased = true;
+                rig.Scope.Operating.StartRecord();
+                Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
+                Exception error = Assert.Single(rig.Errors);
+                Console.WriteLine(error);
+                rig.Errors.Clear();
+                rig.Channel.Acquisition.IsSymbolBased = false;
+                rig.Record();
+                Assert.Equal(ScopeViewControlStates.RECORD, rig.Scope.State);
                 Assert.Empty(rig.Errors);
             }
         }

@@ -962,9 +962,10 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
                 if (ParentChart.ParentScope.State >= ScopeViewControlStates.RECORD) {
                     if (!Live) {
                         DisplayGroup display = ParentChart.DisplayGroup;
-                        // Values below half of RecordStartTime are taken as relative to it. For
-                        // example, a start of 5,000,000,000 and 200,000,000 give 5,200,000,000.
-                        if (position < display.RecordStartTime / 2)
+                        // Values below half of RecordStartTime are taken as relative to it, but
+                        // -1, which is the end. For example, a start of 5,000,000,000 and
+                        // 200,000,000 give 5,200,000,000.
+                        if (position != -1 && position < display.RecordStartTime / 2)
                             position += display.RecordStartTime;
                         if (position == -1)
                             position = display.EndTime - displayWidth;

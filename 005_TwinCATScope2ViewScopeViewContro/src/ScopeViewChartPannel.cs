@@ -155,8 +155,9 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             // The last child is the lowest in the z-order, so it is drawn first.
             for (int i = parent.Controls.Count - 1; i >= 0; i--)
             {
+                // A chart on a tab that is not shown is drawn too; hidden strips are left out.
                 Control child = parent.Controls[i];
-                if (!child.Visible)
+                if (!child.Visible && parent.Visible)
                     continue;
                 Rectangle bounds = new Rectangle(origin.X + child.Left, origin.Y + child.Top, child.Width, child.Height);
                 child.DrawToBitmap(bitmap, bounds);
