@@ -42,9 +42,7 @@ namespace TwinCAT.Scope2.Tests
                 Scope.ScopeStateChanged += (s, e) => States.Add(e.NewState);
                 Form.Controls.Add(Scope);
                 Chart = Scope.NewChart();
-                Channel = Chart.NewAxis().NewChannel("Value", AmsNetId.Local, Port,
-                    new TcAdsSymbolInfo { Name = "MAIN.value", IndexGroup = IndexGroup, IndexOffset = 0, Size = 4, Datatype = AdsDatatypeId.ADST_INT32 });
-                Channel.Acquisition.IsSymbolBased = false;
+                Channel = NewChannel(Chart.NewAxis(), 0);
                 Form.Show();
                 Application.DoEvents();
             }
@@ -53,7 +51,16 @@ namespace TwinCAT.Scope2.Tests
 
             public Graph<long, int> Graph => (Graph<long, int>)Channel.ChartChannel;
 
-            public void Write(int value) => device.Write(IndexGroup, 0, new AdsStream(BitConverter.GetBytes(value)));
+            public void Write(int value, int offset = 0) => device.Write(IndexGroup, offset, new AdsStream(BitConverter.GetBytes(value)));
+
+            /// <summary>Adds an INT32 channel of the device at the offset to the axis.</summary>
+            public ScopeViewControlChannel NewChannel(ScopeViewControlYAxis axis, int offset)
+            {
+                ScopeViewControlChannel channel = axis.NewChannel("Value " + offset, AmsNetId.Local, Port,
+                    new TcAdsSymbolInfo { Name = "MAIN.value" + offset, IndexGroup = IndexGroup, IndexOffset = offset, Size = 4, Datatype = AdsDatatypeId.ADST_INT32 });
+                channel.Acquisition.IsSymbolBased = false;
+                return channel;
+            }
 
             /// <summary>Pumps the message loop until the condition holds.</summary>
             public void Until(Func<bool> condition, [CallerLineNumber] int line = 0)
@@ -146,9 +153,13 @@ namespace TwinCAT.Scope2.Tests
             using (Rig rig = new Rig())
             {
                 Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
+                ScopeViewControlChart second = rig.Scope.NewChart();
+                Graph<long, int> other = (Graph<long, int>)rig.NewChannel(second.NewAxis(), 4).ChartChannel;
+                rig.Write(-3, 4);
                 rig.Record();
+                rig.Until(() => other.YValues.Contains(-3));
                 Assert.Equal(ScopeViewControlStates.RECORD, rig.Scope.State);
-                Assert.True(rig.Ops.Live);
+                Assert.True(rig.Ops.Live && second.ChartOperating.Live);
                 Assert.Equal(new[] { ScopeViewControlStates.CONNECTED, ScopeViewControlStates.RUNNING, ScopeViewControlStates.RECORD }, rig.States.ToArray());
 
                 rig.Stop();
@@ -157,6 +168,7 @@ namespace TwinCAT.Scope2.Tests
 
                 rig.Scope.Operating.DisConnect(true);
                 Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
+                Assert.Equal(0, rig.Graph.Count + other.Count);
                 Assert.Empty(rig.Errors);
             }
         }
@@ -224,6 +236,9 @@ namespace TwinCAT.Scope2.Tests
                 rig.Scope.Operating.StartAllDisplays();
                 Assert.True(ops.Live);
                 rig.Until(() => rig.Graph.Count > count);
+                ops.DisplayWidth = 5000000;
+                Assert.True(ops.Live);
+                rig.Until(() => rig.Width == 5000000);
 
                 rig.Until(() => rig.Scope.Operating.StatusTimes.RecordEnd > written + 8000000);
                 rig.Stop();
@@ -232,16 +247,19 @@ namespace TwinCAT.Scope2.Tests
                 ops.Goto(0);
                 rig.Until(() => rig.From == 0 && rig.Width == 2000000);
                 Assert.Equal(7, rig.Graph.YValues[0]);
+                // Positions at the record start stay out of the undo history.
+                ops.Goto(1000000);
+                rig.Until(() => rig.From == 1000000);
                 ops.Scroll(Direction.Forward);
-                rig.Until(() => rig.From == 200000);
+                rig.Until(() => rig.From == 1200000);
                 ops.ScrollBig(Direction.Forward);
-                rig.Until(() => rig.From == 2200000);
+                rig.Until(() => rig.From == 3200000);
                 ops.Scroll(Direction.Reverse);
-                rig.Until(() => rig.From == 2000000);
+                rig.Until(() => rig.From == 3000000);
                 ops.UndoTimePositionChange();
-                rig.Until(() => rig.From == 0);
+                rig.Until(() => rig.From == 1000000);
                 ops.RedoTimePositionChange();
-                rig.Until(() => rig.From == 2000000);
+                rig.Until(() => rig.From == 3000000);
                 Assert.True(ops.UndoPossible);
                 Assert.False(ops.RedoPossible);
 
@@ -250,26 +268,26 @@ namespace TwinCAT.Scope2.Tests
                 ValueRange yRange = y.DisplayRange;
                 rig.Drag(0.25, 0.75);
                 rig.Until(() => rig.Width == 1000000);
-                Assert.InRange(rig.From, 2480000, 2520000);
+                Assert.InRange(rig.From, 3480000, 3520000);
                 Assert.Equal(yRange.Max, y.DisplayRange.Max);
                 ops.ActiveMouseMode = MouseModes.PANNING_X;
                 rig.Drag(0.5, 0.25);
-                rig.Until(() => rig.From > 2700000);
-                Assert.InRange(rig.From, 2730000, 2770000);
+                rig.Until(() => rig.From > 3700000);
+                Assert.InRange(rig.From, 3730000, 3770000);
 
                 ops.ActiveMouseMode = MouseModes.ZOOM_XY;
                 rig.Drag(0.25, 0.75);
                 rig.Until(() => rig.Width == 500000);
-                Assert.InRange(rig.From, 2980000, 3020000);
+                Assert.InRange(rig.From, 3980000, 4020000);
                 ValueRange zoomed = y.DisplayRange;
                 Assert.InRange(zoomed.Min, yRange.Min + 1, yRange.Max / 2);
                 Assert.InRange(zoomed.Max, yRange.Max / 2, yRange.Max - 1);
                 ops.ActiveMouseMode = MouseModes.PANNING_XY;
                 rig.Drag(0.5, 0.25);
-                rig.Until(() => rig.From > 3100000);
+                rig.Until(() => rig.From > 4100000);
                 Assert.True(y.DisplayRange.Min > zoomed.Min);
                 ops.UndoTimePositionChange();
-                rig.Until(() => rig.From < 3050000);
+                rig.Until(() => rig.From < 4050000);
                 Assert.Equal(zoomed.Min, y.DisplayRange.Min);
 
                 ops.Goto(-1);
