@@ -57,7 +57,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
         /// <summary>Raised with each error that Errorhandler reports; without a handler a message box shows it.</summary>
         public event EventHandler<ThreadExceptionEventArgs> ErrorOccurred;
 
-        public Operating Operating { get; }
+        public Operating Operating { get; private set; }
 
         public TriggerModule TriggerModule { get; }
 
@@ -374,6 +374,43 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
         public void SerializeScopeLocalCopy(Stream stream)
         {
             ScopeXmlSerializer.WriteScope(new ScopeViewSerializable(this), stream);
+        }
+
+        /// <summary>
+        /// Loads a data file that Operating.SaveData wrote: the configuration it holds replaces
+        /// the control's, then the server replays the recorded data; only in CONFIG.
+        /// </summary>
+        public void LoadDataFile(string path)
+        {
+            if (Path.GetExtension(path) != ScopeDataFileExtension)
+                throw new FileLoadException(Resources.Exception_Message_LoadDataFile_FileTypeInvalid, path);
+            IScopeView view;
+            using (FileStream stream = File.OpenRead(path))
+            {
+                stream.Position = new DataConfigFileHeader(stream).ConfigStart;
+                view = ScopeXmlSerializer.ReadScope(stream);
+            }
+            LoadFromSerialized(view);
+            Operating.LoadData(path);
+        }
+
+        /// <summary>Replaces the configuration by copies of the given one's charts, axes, channels, cursors and trigger groups.</summary>
+        private void LoadFromSerialized(IScopeView view)
+        {
+            foreach (ScopeViewControlChart chart in charts.ToArray())
+                DeleteChart(chart);
+            foreach (ScopeViewControlTriggerGroup group in new List<ScopeViewControlTriggerGroup>(TriggerModule.TriggerGroups))
+                TriggerModule.DeleteTriggerGroup(group);
+            Title = view.Title;
+            Operating loaded = new Operating(view.Operating);
+            Operating.ParentScope = null;
+            Operating.Dispose();
+            Operating = loaded;
+            loaded.ParentScope = this;
+            foreach (IScopeChart chart in view.Charts)
+                NewChart(chart);
+            foreach (ITriggerGroup group in view.TriggerModule.TriggerGroups)
+                TriggerModule.NewTriggerGroup(group);
         }
 
         IScopeOperating IScopeView.Operating

@@ -1,4 +1,4 @@
-// Stand-in for the Communications library's scope serialization: a plain copy of an IScopeView that XmlSerializer writes.
+// Stand-in for the Communications library's scope serialization: a plain copy of an IScopeView that XmlSerializer writes and reads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,6 +17,12 @@ namespace TwinCAT.Scope2.Communications
         public static void WriteScope(ScopeViewSerializable scope, Stream stream)
         {
             serializer.Serialize(stream, scope);
+        }
+
+        /// <summary>Reads a scope that WriteScope wrote, from the stream's position to its end.</summary>
+        public static ScopeViewSerializable ReadScope(Stream stream)
+        {
+            return (ScopeViewSerializable)serializer.Deserialize(stream);
         }
     }
 
