@@ -817,9 +817,8 @@ namespace TwinCAT.Scope2.ScopeClient
 			{
 				if (additionalRecordSetsStoped.Count == 0)
 					return false;
-                // Relies on enum order: AUTOSTOP and every state declared after it count as
-                // stopped.
-                if ((int)state < (int)ScopeClientStates.AUTOSTOP)
+                // Relies on enum order: RECORD and every state declared after it pass.
+                if ((int)state < (int)ScopeClientStates.RECORD)
                     throw new ScopeClientException(ScopeClientErrorCode.ClientStateInvalid, state);
 				// The set leaves the queue before StopRecording is checked, so each call consumes
 				// at most one set.

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using TwinCAT.Ads;
+using TwinCAT.Scope2.Communications;
+using TwinCAT.Scope2.View.ScopeViewControlLib;
+using Xunit;
+
+namespace TwinCAT.Scope2.Tests
+{
+    /// <summary>Job V5: trigger groups of the scope view control, released by values written into the stand-in device.</summary>
+    public class ScopeViewTriggerTests : IDisposable
+    {
+        const int Port = 851, IndexGroup = 0x4070;
+        static int lastOffset;
+        readonly int offset = Interlocked.Add(ref lastOffset, 8);
+        readonly List<Exception> errors = new List<Exception>();
+        readonly ScopeViewControl scope = new ScopeViewControl { Title = "Trig" };
+
+        public ScopeViewTriggerTests()
+        {
+            scope.ErrorOccurred += (s, e) => { lock (errors) errors.Add(e.Exception); };
+            Write(0);
+            scope.NewChart().NewAxis().NewChannel("value", AmsNetId.Local, Port, new TcAdsSymbolInfo
+            {
+                Name = "MAIN.value", IndexGroup = IndexGroup, IndexOffset = offset, Size = 8, Datatype = AdsDatatypeId.ADST_REAL64
+            }).Acquisition.IsSymbolBased = false;
+        }
+
+        public void Dispose()
+        {
+            scope.Operating.DisConnect(true);
+            scope.Dispose();
+        }
+
+        void Write(double value)
+        {
+            using (TcAdsClient ads = new TcAdsClient())
+            {
+                ads.Connect(AmsNetId.Local, Port);
+                ads.Write(IndexGroup, offset, new AdsStream(BitConverter.GetBytes(value)));
+            }
+        }
+
+        void Until(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < 15000, "timed out in " + scope.State);
+                Thread.Sleep(20);
+            }
+        }
+
+        void Start(ScopeViewControlStates expected)
+        {
+            scope.Operating.StartRecord();
+            Until(() => scope.State == expected || errors.Count > 0);
+            Assert.Empty(errors);
+        }
+
+        ScopeViewControlTriggerGroup Group(TriggerEventAction action, double threshold)
+        {
+            ScopeViewControlTriggerGroup group = scope.TriggerModule.NewTriggerGroup();
+            group.TriggerAction = action;
+            group.NewTriggerSet().Threshold = threshold;
+            return group;
+        }
+
+        [Fact]
+        public void StopGroupEndsTheRecordAtTriggerTimePlusPostTrigger()
+        {
+            // A stop group comes with a loaded configuration, which sets its action as it stands.
+            ScopeViewControlTriggerGroup group = scope.TriggerModule.NewTriggerGroup(new TriggerGroupSerializable
+            {
+                Title = "stop", Enabled = true, TriggerAction = TriggerEventAction.StopClient, PosttriggerTime = 2000000,
+                ChopPreTrigger = true, TriggerSets = new List<TriggerSetSerializable>()
+            });
+            group.NewTriggerSet().Threshold = 40;
+            Start(ScopeViewControlStates.RECORD);
+            long released = 0;
+            scope.ScopeClient.TriggerGroups[0].TriggerReleasedEvent += (s, e) => released = e.Timestamp;
+            long written = DateTime.UtcNow.ToFileTimeUtc();
+            Write(42);
+            Until(() => scope.State == ScopeViewControlStates.REPLY);
+            Assert.InRange(released, scope.ScopeClient.StartTime, written + 20000000);
+            Assert.Equal(released + 2000000, scope.ScopeClient.EndTime);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ReportGroupStartsTheRecordAtTheTrigger()
+        {
+            scope.Operating.RunMode = RunMode.REQUEST;
+            Group(TriggerEventAction.REPORT, 40);
+            Start(ScopeViewControlStates.RUNNING);
+            Thread.Sleep(100);
+            Assert.Equal(ScopeViewControlStates.RUNNING, scope.State);
+            long released = 0;
+            scope.ScopeClient.TriggerGroups[0].TriggerReleasedEvent += (s, e) => released = e.Timestamp;
+            long written = DateTime.UtcNow.ToFileTimeUtc();
+            Write(42);
+            Until(() => scope.State == ScopeViewControlStates.RECORD);
+            Assert.InRange(released, written - 10000000, written + 20000000);
+            Assert.Equal(released, scope.ScopeClient.StartTime);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void NotifyAndSubDiskGroupsWriteASubSaveFile()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "subsave" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                Group(TriggerEventAction.NOTIFY, 40);
+                ScopeViewControlTriggerGroup store = Group(TriggerEventAction.SUBDISK, 60);
+                store.SubSavePath = folder;
+                Start(ScopeViewControlStates.RECORD);
+                Write(42);
+                Thread.Sleep(100);
+                Write(62);
+                Until(() => Directory.GetFiles(folder).Length == 1);
+                string file = Directory.GetFiles(folder)[0];
+                Assert.Matches(@"^Trig\(0001\)_\d{8}_\d{2}h\d{2}m\d{2}s\.svdd$", Path.GetFileName(file));
+                Until(() => new FileInfo(file).Length > 0);
+                Assert.Equal(ScopeViewControlStates.RECORD, scope.State);
+                Assert.Empty(errors);
+            }
+            finally
+            {
+                scope.Operating.DisConnect(true);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ManualReleaseReleasesTheSetAndItsGroup()
+        {
+            ScopeViewControlTriggerGroup group = Group(TriggerEventAction.DISK, 1000);
+            ScopeViewControlSingleTriggerSet set = group.TriggerSets[0];
+            bool groupReleased = false;
+            group.IsReleasedChanged += (s, e) => groupReleased |= group.IsReleased;
+            Start(ScopeViewControlStates.RECORD);
+            set.ManualSetReleased(true);
+            Until(() => groupReleased);
+            Assert.True(set.IsReleased);
+            scope.Operating.DisConnect(true);
+            Assert.False(set.IsReleased);
+        }
+
+        [Fact]
+        public void RefusesPrePostTriggerLongerThanTheRecordTimeAndChangesOutsideConfig()
+        {
+            scope.Operating.RecordTime = 1000000000;
+            ScopeViewControlTriggerGroup group = scope.TriggerModule.NewTriggerGroup(new TriggerGroupSerializable
+            {
+                Title = "ring", Enabled = true, TriggerAction = TriggerEventAction.RING, TriggerSets = new List<TriggerSetSerializable>()
+            });
+            group.PretriggerTime = 600000000;
+            Assert.Throws<ScopeViewException>(() => group.PosttriggerTime = 500000000);
+            group.PosttriggerTime = 400000000;
+            Assert.Throws<ScopeViewException>(() => group.PretriggerTime = 2000000000);
+            Assert.Throws<ScopeViewException>(() => scope.Operating.RecordTime = 500000000);
+            scope.Operating.RecordTime = 1000000000;
+            ScopeViewControlSingleTriggerSet set = group.NewTriggerSet();
+            set.Threshold = 1000;
+            Start(ScopeViewControlStates.RECORD);
+            Assert.Throws<ScopeStateException>(() => group.NewTriggerSet());
+            Assert.Throws<ScopeStateException>(() => group.DeleteTriggerSet(set));
+            Assert.Throws<ScopeStateException>(() => scope.TriggerModule.DeleteTriggerGroup(group));
+            scope.Operating.DisConnect(true);
+            Assert.True(group.DeleteTriggerSet(set));
+            scope.TriggerModule.DeleteTriggerGroup(group);
+            Assert.Empty(scope.TriggerModule.TriggerGroups);
+        }
+    }
+}
