@@ -119,13 +119,21 @@ namespace TwinCAT.Scope2.Tests
                 ScopeViewControlTriggerGroup store = Group(TriggerEventAction.SUBDISK, 60);
                 store.SubSavePath = folder;
                 Start(ScopeViewControlStates.RECORD);
+                long released = 0;
+                scope.ScopeClient.TriggerGroups[1].TriggerReleasedEvent += (s, e) => released = e.Timestamp;
                 Write(42);
                 Thread.Sleep(100);
                 Write(62);
                 Until(() => Directory.GetFiles(folder).Length == 1);
                 string file = Directory.GetFiles(folder)[0];
-                Assert.Matches(@"^Trig\(0001\)_\d{8}_\d{2}h\d{2}m\d{2}s\.svdd$", Path.GetFileName(file));
-                Until(() => new FileInfo(file).Length > 0);
+                Assert.Equal(DateTime.FromFileTime(released).ToString("'Trig(0001)_'yyyyMMdd_HH'h'mm'm'ss's.svdd'"), Path.GetFileName(file));
+                // The file holds the channel's samples from the notify release on, each a time and a value.
+                DataConfigFileHeader header = null;
+                Until(() => { try { using (FileStream f = File.OpenRead(file)) header = new DataConfigFileHeader(f); return header.ConfigSize > 0; } catch (IOException) { return false; } });
+                byte[] data = File.ReadAllBytes(file);
+                DataConfigChannelInfo samples = header.ChannelInfos[0];
+                Assert.True(samples.ChannelSize >= 16);
+                Assert.Equal(42, BitConverter.ToDouble(data, (int)samples.ChannelStart + 8));
                 Assert.Equal(ScopeViewControlStates.RECORD, scope.State);
                 Assert.Empty(errors);
             }
