@@ -13,6 +13,7 @@ using Xunit;
 namespace TwinCAT.Scope2.Tests
 {
     /// <summary>The scope client against the stand-in device: each test plays the machine by writing device memory.</summary>
+    [Collection("Scope server")]
     public class ScopeClientTests
     {
         const int Port = 851, IndexGroup = 0x4020, SampleTime = 100000, RecordLength = 100000000;

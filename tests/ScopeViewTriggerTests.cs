@@ -11,6 +11,7 @@ using Xunit;
 namespace TwinCAT.Scope2.Tests
 {
     /// <summary>Job V5: trigger groups of the scope view control, released by values written into the stand-in device.</summary>
+    [Collection("Scope server")]
     public class ScopeViewTriggerTests : IDisposable
     {
         const int Port = 851, IndexGroup = 0x4070;
