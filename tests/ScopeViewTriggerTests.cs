@@ -71,12 +71,13 @@ namespace TwinCAT.Scope2.Tests
         }
 
         [Fact]
-        public void StopGroupEndsTheRecordAtTriggerTimePlusPostTrigger()
+        public void RingGroupStopsTheRecordAtTriggerTimePlusPostTrigger()
         {
-            // A stop group comes with a loaded configuration, which sets its action as it stands.
+            // A ring group stops the record. At the demo level (no ring stop mode) it comes with a
+            // loaded configuration, whose action is taken as it stands.
             ScopeViewControlTriggerGroup group = scope.TriggerModule.NewTriggerGroup(new TriggerGroupSerializable
             {
-                Title = "stop", Enabled = true, TriggerAction = TriggerEventAction.StopClient, PosttriggerTime = 2000000,
+                Title = "stop", Enabled = true, TriggerAction = TriggerEventAction.RING, PosttriggerTime = 2000000,
                 ChopPreTrigger = true, TriggerSets = new List<TriggerSetSerializable>()
             });
             group.NewTriggerSet().Threshold = 40;
