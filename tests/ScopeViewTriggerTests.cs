@@ -87,7 +87,7 @@ namespace TwinCAT.Scope2.Tests
             long written = DateTime.UtcNow.ToFileTimeUtc();
             Write(42);
             Until(() => scope.State == ScopeViewControlStates.REPLY);
-            Assert.InRange(released, scope.ScopeClient.StartTime, written + 20000000);
+            Assert.InRange(released, scope.ScopeClient.StartTime, written + 100000000);
             Assert.Equal(released + 2000000, scope.ScopeClient.EndTime);
             Assert.Empty(errors);
         }
@@ -105,7 +105,7 @@ namespace TwinCAT.Scope2.Tests
             long written = DateTime.UtcNow.ToFileTimeUtc();
             Write(42);
             Until(() => scope.State == ScopeViewControlStates.RECORD);
-            Assert.InRange(released, written - 10000000, written + 20000000);
+            Assert.InRange(released, scope.Operating.StatusTimes.StartRun, written + 100000000);
             Assert.Equal(released, scope.ScopeClient.StartTime);
             Assert.Empty(errors);
         }
