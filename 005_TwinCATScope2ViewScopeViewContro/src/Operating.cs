@@ -2228,7 +2228,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     long blockLength = blockDiff <= blockSlize ? blockDiff : blockSlize;
                     // A block holds at most blockSlize samples, fewer for the last block.
                     dg.SetDisplayWidth(blockLength * (long)scvChan.Acquisition.SampleTime, (uint)blockLength);
-                    dg.Goto(dg.RecordStartTime + blockNumber * blockSlize * (long)scvChan.Acquisition.SampleTime);
+                    dg.Goto(blockStart);
                     exportReadyEvent.Reset();
                     dg.GetDisplay();
                     exportReadyEvent.WaitOne(exportTimeout, false);
@@ -2281,9 +2281,9 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     break;
                 }
                 long blockLength = blockDiff <= blockSlize ? blockDiff : blockSlize;
-                // The frame spans blockWidth and asks for up to blockSlize points, covering all
-                // channels at once.
-                dg.SetFrameWidth(blockWidth, (uint)blockLength);
+                // The frame spans blockLength shortest sample times with one point each, covering
+                // all channels at once.
+                dg.SetFrameWidth(blockLength * (long)smallestSampleTime, (uint)blockLength);
                 dg.Goto(dg.RecordStartTime + blockNumber * blockWidth);
                 exportReadyEvent.Reset();
                 dg.GetDisplay();

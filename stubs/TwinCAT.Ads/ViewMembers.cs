@@ -13,7 +13,7 @@ namespace TwinCAT.Ads
     public class TcAdsSymbolInfo
     {
         public string Name { get; set; }
-        public string Comment { get; set; }
+        public string Comment { get; set; } = "";
         public long IndexGroup { get; set; }
         public long IndexOffset { get; set; }
         public int Size { get; set; }
