@@ -66,6 +66,36 @@ namespace TwinCAT.Scope2.Tests
         static List<int> Values(DisplayFrameEventArgs e)
             => e.ChannelFrames.SelectMany(f => f.Values.Cast<int>()).ToList();
 
+        /// <summary>A data file whose header names the channel of the given file handle, as the view writes it before a save.</summary>
+        static FileStream DataFile(string path, int fileHandle)
+        {
+            FileStream file = File.Create(path);
+            DataConfigFileHeader header = new DataConfigFileHeader(1);
+            header.ChannelInfos[0].Handle = fileHandle;
+            header.ToStream(file);
+            file.Position = 0;
+            return file;
+        }
+
+        /// <summary>A display group of the whole record, positioned at its start.</summary>
+        static DisplayGroup WholeRecord(TcAdsScopeClient client, ClientChannel channel)
+        {
+            DisplayGroup group = client.GetGroup(client.AddGroup(scopeDisplayModes.Frame));
+            group.BindChannel(channel);
+            group.SetDisplayWidth(client.EndTime - client.StartTime, 1000);
+            group.Goto(client.StartTime);
+            return group;
+        }
+
+        /// <summary>Connects to the saved data file and serves the channel saved under the file handle.</summary>
+        static TcAdsScopeClient Load(string path, int offset, int fileHandle, out ClientChannel channel)
+        {
+            TcAdsScopeClient client = Connect(RunMode.LoadData, StopMode.RING, path);
+            channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(offset, fileHandle: fileHandle), SampleTime);
+            client.SetRecordMode(RecordLength);
+            return client;
+        }
+
         [Fact]
         public void ConnectReportsStatesAndGrowingTimes()
         {
@@ -128,12 +158,9 @@ namespace TwinCAT.Scope2.Tests
             using (TcAdsScopeClient client = Record(24, out ClientChannel channel))
             {
                 client.StopRecord();
-                DisplayGroup group = client.GetGroup(client.AddGroup(scopeDisplayModes.Frame));
+                DisplayGroup group = WholeRecord(client, channel);
                 List<DisplayFrameEventArgs> events = new List<DisplayFrameEventArgs>();
                 group.DisplayEvent += (s, e) => { if (!e.RefreshTimeOnly) lock (events) events.Add(e); };
-                group.BindChannel(channel);
-                group.SetDisplayWidth(client.EndTime - client.StartTime, 1000);
-                group.Goto(client.StartTime);
                 group.GetDisplay();
                 Until(() => { lock (events) return events.Count == 1; });
                 Assert.Equal(new[] { 7, 42 }, Values(events[0]).Distinct());
@@ -181,6 +208,7 @@ namespace TwinCAT.Scope2.Tests
         {
             string path = Path.GetTempFileName();
             int fileHandle;
+            long started = 0, stopped = 0;
             long start, end;
             using (TcAdsScopeClient client = Record(40, out ClientChannel channel))
             {
@@ -188,30 +216,63 @@ namespace TwinCAT.Scope2.Tests
                 fileHandle = channel.FileHandle;
                 start = client.StartTime;
                 end = client.EndTime;
-                using (FileStream file = File.Create(path))
+                using (FileStream file = DataFile(path, fileHandle))
                 {
-                    DataConfigFileHeader header = new DataConfigFileHeader(1);
-                    header.ChannelInfos[0].Handle = fileHandle;
-                    header.ToStream(file);
-                    file.Position = 0;
                     BackgroundWorker worker = new BackgroundWorker { WorkerReportsProgress = true };
                     Assert.True(client.SaveData(file, worker, new DoWorkEventArgs(null)));
                 }
             }
             WriteVariable(40, 0);
-            using (TcAdsScopeClient client = Connect(RunMode.LoadData, StopMode.RING, path))
+            using (TcAdsScopeClient client = Load(path, 40, fileHandle, out ClientChannel channel))
             {
-                ClientChannel channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(40, fileHandle: fileHandle), SampleTime);
-                client.SetRecordMode(RecordLength);
                 Assert.Equal(ScopeClientStates.REPLY, client.State);
                 Assert.Equal(start, client.StartTime);
                 Assert.InRange(client.EndTime, end - SampleTime, end);
-                DisplayGroup group = client.GetGroup(client.AddGroup(scopeDisplayModes.Frame));
-                group.BindChannel(channel);
-                group.SetDisplayWidth(client.EndTime - client.StartTime, 1000);
-                group.Goto(client.StartTime);
+                DisplayGroup group = WholeRecord(client, channel);
                 Assert.Equal(7, group.PickChannelData(channel, 0f));
                 Assert.Equal(42, group.PickChannelData(channel, 0.9f));
+            }
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void TriggeredSubRecordIsSaved()
+        {
+            WriteVariable(64, 7);
+            string path = Path.GetTempFileName();
+            int fileHandle;
+            long started = 0, stopped = 0;
+            using (TcAdsScopeClient client = Connect(RunMode.TimeRun, StopMode.RING))
+            {
+                ClientChannel channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(64), SampleTime);
+                TriggerGroup start = client.AddTriggerGroup(TriggerEventAction.StartSubSave);
+                start.AddSingleTriggerSet(channel, TriggerCombineOptions.None, TriggerReleaseOptions.None, 40);
+                start.SubSaveLength = RecordLength;
+                TriggerGroup stop = client.AddTriggerGroup(TriggerEventAction.StopSubSave);
+                stop.AddSingleTriggerSet(channel, TriggerCombineOptions.None, TriggerReleaseOptions.None, 90);
+                stop.ChopPreTrigger = stop.ChopPostTrigger = true;
+                start.TriggerReleasedEvent += (s, e) => started = e.Timestamp;
+                stop.TriggerReleasedEvent += (s, e) => stopped = stopped == 0 ? e.Timestamp : stopped;
+                client.SetRecordMode(RecordLength);
+                client.StartRecord();
+                Thread.Sleep(300);
+                WriteVariable(64, 42);
+                Thread.Sleep(300);
+                WriteVariable(64, 99);
+                Until(() => stopped != 0);
+                client.StopRecord();
+                fileHandle = channel.FileHandle;
+                using (FileStream file = DataFile(path, fileHandle))
+                    Assert.True(client.SaveSubData(file));
+                Assert.False(client.SaveSubData(null));
+            }
+            using (TcAdsScopeClient client = Load(path, 64, fileHandle, out ClientChannel channel))
+            {
+                Assert.Equal(started, client.StartTime);
+                Assert.Equal(stopped, client.EndTime);
+                DisplayGroup group = WholeRecord(client, channel);
+                Assert.Equal(42, group.PickChannelData(channel, 0f));
+                Assert.Equal(99, group.PickChannelData(channel, 1f));
             }
             File.Delete(path);
         }

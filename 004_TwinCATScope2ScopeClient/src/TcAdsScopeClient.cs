@@ -817,9 +817,8 @@ namespace TwinCAT.Scope2.ScopeClient
 			{
 				if (additionalRecordSetsStoped.Count == 0)
 					return false;
-                // Relies on enum order: AUTOSTOP and every state declared after it count as
-                // stopped.
-                if ((int)state < (int)ScopeClientStates.AUTOSTOP)
+                // Relies on enum order: RECORD and every state declared after it are allowed.
+                if ((int)state < (int)ScopeClientStates.RECORD)
                     throw new ScopeClientException(ScopeClientErrorCode.ClientStateInvalid, state);
 				// The set leaves the queue before StopRecording is checked, so each call consumes
 				// at most one set.
@@ -908,10 +907,10 @@ namespace TwinCAT.Scope2.ScopeClient
                     while (additionalRecordSetsStopping.MoveNext());
 
 					//Release all records that were stopped before the endtime
-					while (additionalRecordSetsStoped.Count > 0)
+					for (int stoppedSets = additionalRecordSetsStoped.Count; stoppedSets > 0; stoppedSets--)
 					{
 						// Leftover stopped and started sets go to the first trigger group with
-						// FinishPartialOutput. Without such a group they stay queued.
+						// FinishPartialOutput, once per stopped set. Without such a group they stay queued.
 						TriggerGroup trig = triggerGroups.Find(
 							delegate(TriggerGroup tg) { return tg.TriggerAction == TriggerEventAction.FinishPartialOutput; });
 						if (trig == null)
