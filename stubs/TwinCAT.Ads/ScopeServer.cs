@@ -384,14 +384,14 @@ namespace TwinCAT.Ads
             }
             foreach (Group group in groups.Values.Where(g => g.Display))
             {
-                Notification shown = notifications.Where(n => n.Value.IndexGroup == ADDNOTIFICATION && n.Value.IndexOffset == group.Handle)
-                    .Select(n => n.Value).FirstOrDefault();
-                int handle = notifications.FirstOrDefault(n => n.Value == shown).Key;
-                for (long end = group.FrameStart + group.Frame.DataFrameTime; shown != null && end <= endTime; end += group.Frame.DataFrameTime)
+                foreach (KeyValuePair<int, Notification> n in notifications.Where(n => n.Value.IndexGroup == ADDNOTIFICATION && n.Value.IndexOffset == group.Handle))
                 {
-                    Send(shown.Client, handle, Bytes(new ResDisplayFrame(group.Handle, Times, group.FrameStart, end,
-                        FrameData(group, group.FrameStart, end, group.Frame.SampleTime))));
-                    group.FrameStart = end;
+                    for (long end = group.FrameStart + group.Frame.DataFrameTime; end <= endTime; end += group.Frame.DataFrameTime)
+                    {
+                        Send(n.Value.Client, n.Key, Bytes(new ResDisplayFrame(group.Handle, Times, group.FrameStart, end,
+                            FrameData(group, group.FrameStart, end, group.Frame.SampleTime))));
+                        group.FrameStart = end;
+                    }
                 }
             }
             SendStatus(false);
