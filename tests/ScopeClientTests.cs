@@ -48,10 +48,10 @@ namespace TwinCAT.Scope2.Tests
         }
 
         /// <summary>Records the variable at offset while it is 7 and then 42; the client is left recording.</summary>
-        static TcAdsScopeClient Record(int offset, out ClientChannel channel, StopMode stopMode = StopMode.RING)
+        static TcAdsScopeClient Record(int offset, out ClientChannel channel)
         {
             WriteVariable(offset, 7);
-            TcAdsScopeClient client = Connect(RunMode.TimeRun, stopMode);
+            TcAdsScopeClient client = Connect(RunMode.TimeRun, StopMode.RING);
             channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(offset), SampleTime);
             client.SetRecordMode(RecordLength);
             client.StartRecord();
@@ -90,7 +90,7 @@ namespace TwinCAT.Scope2.Tests
         /// <summary>Connects to the saved data file and serves the channel saved under the file handle.</summary>
         static TcAdsScopeClient Load(string path, int offset, int fileHandle, out ClientChannel channel)
         {
-            TcAdsScopeClient client = Connect(RunMode.LoadData, StopMode.RING, path);
+            TcAdsScopeClient client = Connect(RunMode.TimeRun | RunMode.LoadData, StopMode.RING, path);
             channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(offset, fileHandle: fileHandle), SampleTime);
             client.SetRecordMode(RecordLength);
             return client;

@@ -61,9 +61,11 @@ namespace TwinCAT.Scope2.Communications
         TimeRun = SaveConfig | LogTime,
         /// <summary>Records from a start trigger on.</summary>
         TriggeredRun = 0x4, REQUEST = TriggeredRun, AutoStart = TriggeredRun,
-        TriggerRecord = 0x8,
-        /// <summary>Serves a saved recording; the server is in REPLY once the record mode is set.</summary>
-        LoadData = 0x10, SingleSync = LoadData, TriggeredSingleShot = LoadData
+        /// <summary>
+        /// Serves a saved recording: the server is in REPLY once the record mode is set. The client
+        /// reduces any run mode that holds this bit to it alone.
+        /// </summary>
+        LoadData = 0x10, SingleSync = LoadData, TriggeredSingleShot = LoadData, TriggerRecord = LoadData
     }
 
     public enum StopMode
