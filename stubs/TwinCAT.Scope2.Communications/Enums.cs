@@ -76,7 +76,8 @@ namespace TwinCAT.Scope2.Communications
         RING = 1
     }
 
-    public enum scopeDisplayModes { Frame, ROLL, SWEEP, CHASE, chartFreeRecording }
+    /// <summary>How a live display moves: ROLL, the free-running recorder chart, scrolls with the record.</summary>
+    public enum scopeDisplayModes { Frame, ROLL, chartFreeRecording = ROLL, SWEEP, CHASE }
 
     /// <summary>What a trigger group does when released; the server binds the groups in this order.</summary>
     public enum TriggerEventAction
