@@ -125,6 +125,12 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             // Rebuilds the Line with the current width and antialias settings; if the device is
             // null, graph stays null and the change handlers skip it.
             InitGraph();
+            // A series made while the canvas had no device gets its marker buffer here.
+            if (MarkerPoints == null)
+            {
+                InitMarker(graphPoints.Count + 1);
+                if (marks) ResetVBValues();
+            }
         }
 
         protected void CheckVBSize( int length)
@@ -497,7 +503,8 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             // Sized one vertex more than the points, so the buffer holds at least one vertex even
             // for an empty series.
             InitMarker(graphPoints.Count +1);
-            if (marks)
+            // Without a device there is no buffer yet; Reset fills it once the device exists.
+            if (marks && MarkerPoints != null)
             {
                 ResetVBValues();
             }

@@ -45,21 +45,16 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 			if (points == null || points.Length == 0)
 				return;
 			if (Marks) {
-				// Marker data is written at offset valuesCount. That offset is a vertex count, not
-				// a count of values.
-				int valuesCount = graphPoints.Count;
-				CheckVBSize(points.Length + graphPoints.Count / 2);
-				CustomVertex.PositionOnly[] p = new CustomVertex.PositionOnly[points.Length];
+				// One marker per value: the values held, (Count + 1) / 2, and the new ones. A grown
+				// buffer starts empty, so every marker is written again below.
+				CheckVBSize(points.Length + (graphPoints.Count + 1) / 2);
 				for (int j = 0; j < points.Length; j++) {
 					if (graphPoints.Count > 0) {
 						graphPoints.Add(new Vector3(points[j].X, graphPoints[graphPoints.Count - 1].Y, 0));
 					}
 					graphPoints.Add(new Vector3(points[j].X, points[j].Y, 0));
-					p[j] = new CustomVertex.PositionOnly(points[j].X, points[j].Y, 0);
 				}
-				if (MarkerPoints.Disposed)
-					InitMarker((int)(1.2f * p.Length));
-				MarkerPoints.SetData(p, valuesCount, LockFlags.NoSystemLock);
+				ResetVBValues();
 			} else {
 				foreach (PointF p in points) {
 					if( graphPoints.Count > 0 ) {
@@ -94,10 +89,11 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 
         public override void RemoveValues(int begin, int end)
         {
-			// Values are removed as pairs of vertices. The tail removes one fewer vertex than 2 *
-			// end.
+			// Values are removed as pairs of vertices. The first value has no step vertex, so
+			// removing every value at the tail takes one fewer than 2 * end.
 			graphPoints.RemoveRange(0, begin * 2);
-			graphPoints.RemoveRange(graphPoints.Count - (end * 2 - 1), end * 2 - 1);
+			int tail = Math.Min(end * 2, graphPoints.Count);
+			graphPoints.RemoveRange(graphPoints.Count - tail, tail);
 			if (Marks)
 				ResetVBValues();
 		}
