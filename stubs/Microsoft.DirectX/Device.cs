@@ -25,7 +25,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public bool Disposed { get; private set; }
         public PresentParameters PresentationParameters { get; private set; }
-        public Viewport Viewport { get; set; }
+        public Viewport Viewport { get; private set; }
         public Transforms Transform { get; } = new Transforms();
         public RenderStates RenderState { get; } = new RenderStates();
         public Material Material { get; set; }

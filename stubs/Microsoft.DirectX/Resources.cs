@@ -36,7 +36,6 @@ namespace Microsoft.DirectX.Direct3D
         }
 
         public int SizeInBytes { get; }
-        public bool Disposed { get; private set; }
 
         public Array Lock(int offsetToLock, LockFlags flags) => vertices;
 
@@ -51,7 +50,7 @@ namespace Microsoft.DirectX.Direct3D
             Array.Copy(source, 0, vertices, lockAtOffset, source.Length);
         }
 
-        public void Dispose() => Disposed = true;
+        public void Dispose() { }
     }
 
     public static class CustomVertex
@@ -85,5 +84,5 @@ namespace Microsoft.DirectX.Direct3D
 
     public enum Pool { Managed }
 
-    public enum LockFlags { None, NoSystemLock }
+    public enum LockFlags { None }
 }
