@@ -85,6 +85,23 @@ namespace TwinCAT.Scope2.Tests
             }
         }
 
+        // Grid widths and a logarithmic axis set before the canvas has its device.
+        [Fact]
+        public void LogarithmicAxisAndGridWidthsSetBeforeTheDeviceExists()
+        {
+            using (var form = new Form { ClientSize = new Size(600, 400) })
+            {
+                IGraph graph = NewGraph(form, out ChartControl control, out Chart chart, out Axis x, out Axis y);
+                x.Grid.LineWidth = x.SubGrid.LineWidth = 2;
+                y.Logarithmic = true;
+                y.ManualRange = new ValueRange(1, 1000);
+                graph.AddRange(new[] { 0.0, 5, 10 }, new[] { 1.0, 10, 1000 });
+                form.Show();
+                Determin(control, chart);
+                Assert.Equal("(0,0) (5000,3333.333) (10000,10000)", Text(Vertices(graph)));
+            }
+        }
+
         static IGraph NewGraph(Form form, out ChartControl control, out Chart chart, out Axis x, out Axis y)
         {
             control = new ChartControl { Dock = DockStyle.Fill };

@@ -283,10 +283,14 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 		/// </summary>
 		protected virtual void OnLineWidthChanged()
 		{
-			gridLine.Width									= (float)lineWidth;
-			// The dash pattern scales with the width, so dashes stay in proportion to thicker
-			// lines.
-			gridLine.PatternScale							= (float)lineWidth;
+			// Without a device there is no line yet to take the width.
+			if (gridLine != null)
+			{
+				gridLine.Width								= (float)lineWidth;
+				// The dash pattern scales with the width, so dashes stay in proportion to thicker
+				// lines.
+				gridLine.PatternScale						= (float)lineWidth;
+			}
 
 			if (LineWidthChanged != null)
 			{

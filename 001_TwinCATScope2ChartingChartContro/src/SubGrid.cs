@@ -327,9 +327,13 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
         public event EventHandler LineWidthChanged;
         protected virtual void OnLineWidthChanged()
         {
-            gridLine.Width = lineWidth;
-            // The pattern scale follows the width so the dash pattern widens with the line.
-            gridLine.PatternScale = lineWidth;
+            // Without a device there is no line yet to take the width.
+            if (gridLine != null)
+            {
+                gridLine.Width = lineWidth;
+                // The pattern scale follows the width so the dash pattern widens with the line.
+                gridLine.PatternScale = lineWidth;
+            }
             if (LineWidthChanged != null)
             {
                 LineWidthChanged(this, EventArgs.Empty);
@@ -580,8 +584,9 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 
         internal void Render()
         {
-            // Points come in pairs, so fewer than two means nothing to draw.
-            if (linePoints.Count <= 1) return;
+            // Points come in pairs, so fewer than two means nothing to draw. Without a device
+            // there are no points.
+            if (linePoints == null || linePoints.Count <= 1) return;
             if (!visible | !enabled) return;
             for (int i = 0; i < linePoints.Count; i += 2)
             {
