@@ -336,8 +336,8 @@ namespace TwinCAT.Scope2.ScopeClient
                     sc.SetRecordMode(recordTime);
                     // In SingleSync mode the targets go straight to REPLY after SetRecordMode.
                     // Every other mode expects RUNNING.
-                    if (((this.RunMode & RunMode.SingleSync) != RunMode.SingleSync && sc.State != ScopeClientStates.RUNNING) ||
-                            ((this.runMode & RunMode.SingleSync) == RunMode.SingleSync && sc.State != ScopeClientStates.REPLY))
+                    if ((this.RunMode != RunMode.SingleSync && sc.State != ScopeClientStates.RUNNING) ||
+                            (this.runMode == RunMode.SingleSync && sc.State != ScopeClientStates.REPLY))
                         throw new ScopeClientException(ScopeClientErrorCode.ClientStateInvalid, sc.State);
                    
                     // The common window runs from the latest run and record start to the earliest
@@ -381,7 +381,7 @@ namespace TwinCAT.Scope2.ScopeClient
             {
                 StatusTimesChanged(this, new StatusTimesEventArgs(runStartTime, recordStartTime, endTime));
             }
-            this.State = (this.runMode & RunMode.SingleSync) == RunMode.SingleSync ? ScopeClientStates.REPLY : ScopeClientStates.RUNNING;
+            this.State = this.runMode == RunMode.SingleSync ? ScopeClientStates.REPLY : ScopeClientStates.RUNNING;
         }
 
         /* Starts Record (only if single thread)

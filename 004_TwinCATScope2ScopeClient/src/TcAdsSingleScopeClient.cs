@@ -1270,7 +1270,7 @@ namespace TwinCAT.Scope2.ScopeClient
 			// the write. OnStatusNotification only sets serverStatusChanged when the incoming
 			// state equals requestedServerState, and that notification can arrive before ReadWrite
 			// returns. TriggeredSingleShot has to end in REPLY; every other mode ends in RUNNING.
-			this.requestedServerState = ((runMode & RunMode.TriggeredSingleShot) == RunMode.TriggeredSingleShot) ? ScopeServerState.REPLY : ScopeServerState.RUNNING;
+			this.requestedServerState = (runMode == RunMode.TriggeredSingleShot) ? ScopeServerState.REPLY : ScopeServerState.RUNNING;
 
 			try {
 				// The run-mode request gets 8000 ms, and all later calls use 5000 ms. If the
@@ -1364,7 +1364,7 @@ namespace TwinCAT.Scope2.ScopeClient
 			}
 
 			recordLength = recordTime;
-			this.State = ((this.runMode & RunMode.TriggeredSingleShot) == RunMode.TriggeredSingleShot) ?
+			this.State = (this.runMode == RunMode.TriggeredSingleShot) ?
 				ScopeClientStates.REPLY : ScopeClientStates.RUNNING;
 		}
 
