@@ -130,6 +130,8 @@ namespace TwinCAT.Scope2.Tests
             Assert.Equal(new[] { 1.5 }, ((Graph<long, double>)scope.Channels[1].ChartChannel).YValues.Distinct());
             ScopeViewControlCursor cursor = chart.CursorModule.Cursors.Single();
             Assert.Equal("Mark", cursor.Style.Name);
+            int moved = 0;
+            chart.CursorModule.CursorChangedEvent += (s, e) => moved++;
             int width = Descendants(scope).OfType<ChartCanvasBase>().First().Width;
             cursor.MoveCursor(-width);
             cursor.MoveCursor(width / 50);
@@ -137,6 +139,7 @@ namespace TwinCAT.Scope2.Tests
             cursor.MoveCursor(-width);
             cursor.MoveCursor((int)(width * (span - 1000000) / 50000000));
             Assert.Equal(new object[] { 42.0, 1.5 }, cursor.ChannelValues);
+            Assert.NotEqual(0, moved);
             Assert.Empty(errors);
         }
 

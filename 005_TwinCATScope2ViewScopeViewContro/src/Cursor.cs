@@ -202,11 +202,12 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 			
 			if (parentChart != null)
 			{
-				// Cursors restored before a parent existed get their back-reference here, once the
-				// chart is known.
+				// Cursors restored before a parent existed get their back-reference and their
+				// position handler here, once the chart is known.
 				foreach (ScopeViewControlCursor item in cursors)
 				{
 					item.ParentCursorModule = this;
+					item.PositionChanged += new EventHandler(newCursor_PositionChanged);
 				}
 				// Each handler is called once right after it is subscribed, so both formats match
 				// the current chart before the first change event arrives.
@@ -848,9 +849,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 			}
 			set
 			{
-				// Cursors built here only get list entries. They get no ParentCursorModule and no
-				// PositionChanged subscription, so they raise no CursorChangedEvent and no
-				// CursorAddedEvent. The parent link is set later in OnParentChartChanged.
+				// Cursors built here only get list entries and raise no CursorAddedEvent. The parent
+				// link and the PositionChanged subscription are set later in OnParentChartChanged.
 				foreach (Communications.IScopeCursor cursor in value)
 				{
 					ScopeViewControlCursor nCursor = new ScopeViewControlCursor(cursor);
