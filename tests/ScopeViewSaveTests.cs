@@ -71,7 +71,7 @@ namespace TwinCAT.Scope2.Tests
         }
 
         /// <summary>Records a variable at offset that is 7 and then 42, and one at offset + 8 that stays 1.5.</summary>
-        private ScopeViewControl Recorded(int offset)
+        private ScopeViewControl Recorded(int offset, Action<ScopeViewControl> configure = null)
         {
             ScopeViewControl scope = NewScope();
             ScopeViewControlChart chart = scope.NewChart();
@@ -82,6 +82,7 @@ namespace TwinCAT.Scope2.Tests
                 {
                     Name = "MAIN.v" + variable, IndexGroup = IndexGroup, IndexOffset = offset + variable, Size = 8, Datatype = AdsDatatypeId.ADST_REAL64
                 }).Acquisition.IsSymbolBased = false;
+            configure?.Invoke(scope);
             Write(offset, 7);
             Write(offset + 8, 1.5);
             scope.Operating.StartRecord();
@@ -108,7 +109,13 @@ namespace TwinCAT.Scope2.Tests
         public void SavedDataLoadsIntoANewControl()
         {
             string path = Path.Combine(folder, "data.svdd");
-            ScopeViewControl saved = Recorded(0);
+            ScopeViewControl saved = Recorded(0, s =>
+            {
+                ScopeViewControlTriggerGroup group = s.TriggerModule.NewTriggerGroup();
+                group.Enabled = false;
+                group.Title = "Watch";
+                group.NewTriggerSet().ConnectedChannel = s.Channels[1];
+            });
             saved.Charts[0].CursorModule.NewCursor(false).Style.Name = "Mark";
             long samples = Samples(saved), span = saved.ScopeClient.EndTime - saved.ScopeClient.StartTime;
             saved.Operating.SaveData(path);
@@ -118,12 +125,15 @@ namespace TwinCAT.Scope2.Tests
             scope.LoadDataFile(path);
             Assert.Equal(ScopeViewControlStates.REPLY, scope.State);
             Assert.Equal(samples, Samples(scope));
-            // The configuration comes back with chart, channels and cursor; the chart shows the
-            // recorded values, and the cursor the values under it 100 ms after the start and
-            // 100 ms before the end of the record.
+            // The configuration comes back with chart, channels, trigger group and cursor; the
+            // chart shows the recorded values, and the cursor the values under it 100 ms after
+            // the start and 100 ms before the end of the record.
             ScopeViewControlChart chart = scope.Charts.Single();
             Assert.Equal(50000000, chart.ChartOperating.DisplayWidth);
             Assert.Equal(new[] { "V0", "V8" }, scope.Channels.Select(c => c.Name));
+            ScopeViewControlTriggerGroup watch = scope.TriggerModule.TriggerGroups.Single();
+            Assert.Equal("Watch", watch.Title);
+            Assert.Same(scope.Channels[1], watch.TriggerSets.Single().ConnectedChannel);
             Graph<long, double> v0 = (Graph<long, double>)scope.Channels[0].ChartChannel;
             Until(() => v0.YValues.Contains(42));
             Assert.Equal(new[] { 7.0, 42.0 }, v0.YValues.Distinct());
