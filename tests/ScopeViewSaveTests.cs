@@ -119,11 +119,13 @@ namespace TwinCAT.Scope2.Tests
             saved.Charts[0].CursorModule.NewCursor(false).Style.Name = "Mark";
             long samples = Samples(saved), span = saved.ScopeClient.EndTime - saved.ScopeClient.StartTime;
             saved.Operating.SaveData(path);
+            Assert.True(saved.Operating.ContainsData);
             saved.Operating.DisConnect(true);
 
             ScopeViewControl scope = NewScope();
             scope.LoadDataFile(path);
             Assert.Equal(ScopeViewControlStates.REPLY, scope.State);
+            Assert.True(scope.Operating.ContainsData);
             Assert.Equal(samples, Samples(scope));
             // The configuration comes back with chart, channels, trigger group and cursor; the
             // chart shows the recorded values, and the cursor the values under it 100 ms after

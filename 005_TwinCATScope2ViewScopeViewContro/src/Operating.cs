@@ -1037,6 +1037,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 fileStream.Position = 0;
                 fileHeader.ToStream(fileStream);
                 fileStream.Close();
+                containsData = true;
             }
             else
             {
@@ -1249,6 +1250,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     // Assigning DisplayWidth to itself runs its setter again for the loaded data.
                     chart.ChartOperating.DisplayWidth = chart.ChartOperating.DisplayWidth;
                 }
+                containsData = true;
             }
             catch (Exception err)
             {
@@ -1279,6 +1281,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 {
                     chart.ClearDisplay();
                 }
+                containsData = false;
 
                 // Only a data-file name is cleared, so names of other file types stay.
                 if (fileName != null && fileName.EndsWith(ScopeViewControl.ScopeDataFileExtension))
