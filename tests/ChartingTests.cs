@@ -276,6 +276,13 @@ namespace TwinCAT.Scope2.Tests
 
                 s.Canvas.DefaultMouseMode = MouseMode.ToolTip;
                 s.Mouse("OnMouseDown", s.Px(5, 5));
+
+                // A selected graph that is disposed leaves the canvas without a selection.
+                s.Canvas.DefaultMouseMode = MouseMode.Select;
+                s.Mouse("OnMouseDown", s.Px(2, 2));
+                Assert.Same(g, s.Canvas.SelectedGraph);
+                g.Dispose();
+                Assert.Null(s.Canvas.SelectedGraph);
             }
         }
 

@@ -11,9 +11,9 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
         } //Disposed
 
         /// <summary>
-        /// On explicit disposal this removes and disposes the series, clears the canvas selection
-        /// if it points here, drops all value lists, disposes the pen and detaches the axes. The
-        /// finalizer path only sets the flag.
+        /// On explicit disposal this clears the canvas selection if it points here, while the
+        /// values are still there, removes and disposes the series, drops all value lists,
+        /// disposes the pen and detaches the axes. The finalizer path only sets the flag.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -21,6 +21,11 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             {
                 if (disposing)
                 {
+                    if (canvas != null)
+                    {
+                        if (canvas.SelectedGraph == this)
+                            canvas.SelectedGraph = null;
+                    } //if
                     if (series != null)
                     {
                         canvas.RemoveSeries(series);
@@ -56,11 +61,6 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                     {
                         insertNewYVals.Clear();
                         insertNewYVals = null;
-                    } //if
-                    if (canvas != null)
-                    {
-                        if (canvas.SelectedGraph == this)
-                            canvas.SelectedGraph = null;
                     } //if
                     if (pen != null)
                         pen.Dispose();
