@@ -277,6 +277,37 @@ namespace TwinCAT.Scope2.Tests
             Assert.Empty(errors);
         }
 
+        [Fact]
+        public void ADiscardedRecordIsNotSaved()
+        {
+            ScopeViewControl scope = Recorded(48);
+            scope.Operating.DisConnect(true);
+            string path = Path.Combine(folder, "data.svdd");
+            // SaveData tells of the failure in message boxes, which are closed here as they come.
+            List<string> shown = new List<string>();
+            using (new System.Threading.Timer(state =>
+            {
+                try
+                {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        lock (shown)
+                            shown.Add(box.Text);
+                        box.BeginInvoke((MethodInvoker)box.Close);
+                    }
+                }
+                catch (Exception)
+                {
+                    // tried again at the next tick
+                }
+            }, null, 100, 100))
+                scope.Operating.SaveData(path);
+            lock (shown)
+                Assert.Contains("Saving scope data failed", shown);
+            Assert.False(File.Exists(path));
+            Assert.False(scope.Operating.ContainsData);
+        }
+
         private static IEnumerable<Control> Descendants(Control control)
         {
             foreach (Control child in control.Controls)
