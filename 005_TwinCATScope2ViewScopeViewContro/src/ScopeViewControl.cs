@@ -378,7 +378,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 
         /// <summary>
         /// Loads a data file that Operating.SaveData wrote: the configuration it holds replaces
-        /// the control's, then the server replays the recorded data; only in CONFIG.
+        /// the control's (Operating is a new instance), then the server replays the recorded
+        /// data; only in CONFIG.
         /// </summary>
         public void LoadDataFile(string path)
         {
@@ -394,7 +395,10 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             Operating.LoadData(path);
         }
 
-        /// <summary>Replaces the configuration by copies of the given one's charts, axes, channels, cursors and trigger groups.</summary>
+        /// <summary>
+        /// Replaces the configuration by copies of the given one's operating settings, charts
+        /// with their axes, channels and cursors, and trigger groups.
+        /// </summary>
         private void LoadFromSerialized(IScopeView view)
         {
             foreach (ScopeViewControlChart chart in charts.ToArray())
