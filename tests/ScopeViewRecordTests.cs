@@ -13,13 +13,10 @@ using TwinCAT.Scope2.Communications;
 using TwinCAT.Scope2.View.ScopeViewControlLib;
 using Xunit;
 
-// The stand-in device has one scope server, and every connect starts a new session on it: test
-// classes that record must not run at the same time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace TwinCAT.Scope2.Tests
 {
     /// <summary>Recording, navigating and cursors of ScopeViewControl on the stand-in device; each test writes the recorded variable.</summary>
+    [Collection("Scope server")]
     public class ScopeViewRecordTests
     {
         const int Port = 861, IndexGroup = 0x4066;
