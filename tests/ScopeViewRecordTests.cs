@@ -117,14 +117,11 @@ namespace TwinCAT.Scope2.Tests
                 => typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(canvas, new object[] { new MouseEventArgs(button, 1, p.X, p.Y, 0) });
 
-            /// <summary>Clicks the button of the chart's tool strip that has the given text.</summary>
-            public void Click(string text)
-            {
-                foreach (ToolStrip strip in Descendants(Form).OfType<ToolStrip>())
-                    foreach (ToolStripItem item in strip.Items)
-                        if (item.Text == text)
-                            item.PerformClick();
-            }
+            /// <summary>The button of the chart's tool strip that has the given text.</summary>
+            public ToolStripItem Button(string text)
+                => Descendants(Form).OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).First(item => item.Text == text);
+
+            public void Click(string text) => Button(text).PerformClick();
 
             static IEnumerable<Control> Descendants(Control control)
                 => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
@@ -294,6 +291,13 @@ namespace TwinCAT.Scope2.Tests
                 rig.Graph.ClearValues();
                 ops.RenewDisplay();
                 rig.Until(() => rig.Graph.Count > 0);
+
+                // A new axis restarts the history, and the tool strip follows.
+                ops.UndoTimePositionChange();
+                Assert.True(rig.Button("Redo").Enabled);
+                rig.Scope.Operating.DisConnect(true);
+                rig.Chart.NewAxis();
+                Assert.False(rig.Button("Undo").Enabled || rig.Button("Redo").Enabled);
                 Assert.Empty(rig.Errors);
             }
         }

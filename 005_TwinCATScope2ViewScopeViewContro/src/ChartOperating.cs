@@ -861,7 +861,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
 			UnDoStack.Clear();
 			UndoPossible = false;
 			ReDoStack.Clear();
-			redoPossible = false;
+			RedoPossible = false;
 			// The new bottom entry is the current width at startTime.
 			UnDoStack.Push(new PositionTimeChangeset(displayWidth, startTime));
 		}
