@@ -148,7 +148,11 @@ namespace TwinCAT.Scope2.Tests
             {
                 Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
                 ScopeViewControlChart second = rig.Scope.NewChart();
-                Graph<long, int> other = (Graph<long, int>)rig.NewChannel(second.NewAxis(), 4).ChartChannel;
+                ScopeViewControlYAxis axis = second.NewAxis();
+                Graph<long, int> other = (Graph<long, int>)rig.NewChannel(axis, 4).ChartChannel;
+                ScopeViewControlChannel disabled = rig.NewChannel(axis, 8);
+                disabled.Acquisition.Disabled = true;
+                Assert.Equal(2, rig.Scope.EnabledChannelCount);
                 rig.Write(-3, 4);
                 rig.Record();
                 rig.Until(() => other.YValues.Contains(-3));
@@ -159,6 +163,7 @@ namespace TwinCAT.Scope2.Tests
                 rig.Stop();
                 Assert.False(rig.Ops.Live);
                 Assert.Contains(42, rig.Graph.YValues);
+                Assert.Equal(0, disabled.ChartChannel.Count);
 
                 rig.Scope.Operating.DisConnect(true);
                 Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
