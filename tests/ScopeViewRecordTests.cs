@@ -87,7 +87,7 @@ namespace TwinCAT.Scope2.Tests
             public void MoveTo(ScopeViewControlCursor cursor, long time)
             {
                 cursor.MoveCursor(-100000);
-                int width = Descendants(Form).OfType<ChartCanvasBase>().First().Width;
+                int width = ChartControl.Charts[0].Canvas.Width;
                 cursor.MoveCursor((int)((time - cursor.StatusTimes.AbsolutePosition) * width / Ops.DisplayWidth));
             }
 
@@ -101,7 +101,7 @@ namespace TwinCAT.Scope2.Tests
             public long Width => Ticks(Window.Difference);
             static long Ticks(double time) => (long)Math.Round(time / 1000) * 1000;
 
-            /// <summary>Drags the mouse over the canvas between the given fractions of its width, at half height.</summary>
+            /// <summary>Drags the mouse over the canvas between the given fractions of its width, from a third to two thirds of its height.</summary>
             public void Drag(double from, double to)
             {
                 ChartCanvasBase canvas = ChartControl.Charts[0].Canvas;
@@ -185,6 +185,7 @@ namespace TwinCAT.Scope2.Tests
                 ScopeViewControlCursor level = cursors.NewCursor(true);
                 Assert.Equal(new[] { time }, cursors.XCursor);
                 Assert.Equal(new[] { level }, cursors.YCursor);
+                Assert.Equal(2, rig.ChartControl.Charts[0].Cursors.Count);
 
                 time.MoveCursor(-10000);
                 rig.Until(() => time.ChannelValues.Count == 1);
@@ -215,10 +216,11 @@ namespace TwinCAT.Scope2.Tests
                 Assert.Null(cursors.DeleteXCursor());
                 Assert.False(cursors.DeleteCursor(time));
                 Assert.Empty(cursors.Cursors);
+                Assert.Empty(rig.ChartControl.Charts[0].Cursors);
                 Assert.Empty(rig.Errors);
             }
         }
-    
+
         [Fact]
         public void NavigatesTheRecordedData()
         {
@@ -306,7 +308,7 @@ namespace TwinCAT.Scope2.Tests
                 Assert.Empty(rig.Errors);
             }
         }
-    
+
         [Fact]
         public void ChartBitmapShowsTheRecordedCurve()
         {
@@ -325,7 +327,7 @@ namespace TwinCAT.Scope2.Tests
                 Assert.Empty(rig.Errors);
             }
         }
-    
+
         [Fact]
         public void CallsThatNeedConfigThrowWhileRecording()
         {
@@ -339,8 +341,7 @@ namespace TwinCAT.Scope2.Tests
                 Assert.Throws<ScopeStateException>(() => axis.NewChannel());
                 Assert.Throws<ScopeStateException>(() => rig.Channel.Acquisition.DataType = Scope2DataType.REAL64);
                 Assert.Throws<ScopeStateException>(() => rig.Chart.DeleteAxis(axis));
-                operating.StopRecord();
-                rig.Until(() => rig.Scope.State == ScopeViewControlStates.REPLY);
+                rig.Stop();
                 Assert.Throws<ScopeStateException>(() => operating.StartRecord());
                 Assert.Equal(new[] { rig.Channel }, axis.Channels);
                 Assert.Empty(rig.Errors);
@@ -356,8 +357,7 @@ namespace TwinCAT.Scope2.Tests
                 rig.Channel.Acquisition.IsSymbolBased = true;
                 rig.Scope.Operating.StartRecord();
                 Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
-                Exception error = Assert.Single(rig.Errors);
-                Console.WriteLine(error);
+                Assert.IsType<TwinCAT.Scope2.ScopeClient.ScopeClientException>(Assert.Single(rig.Errors));
                 rig.Errors.Clear();
                 rig.Channel.Acquisition.IsSymbolBased = false;
                 rig.Record();
