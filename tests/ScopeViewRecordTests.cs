@@ -181,6 +181,8 @@ namespace TwinCAT.Scope2.Tests
                 rig.Stop();
                 rig.Click("Whole record");
                 CursorModule cursors = rig.Chart.CursorModule;
+                List<int> moved = new List<int>();
+                cursors.CursorChangedEvent += (s, e) => moved.AddRange(e.cusorIdx);
                 ScopeViewControlCursor time = cursors.NewCursor(false);
                 ScopeViewControlCursor level = cursors.NewCursor(true);
                 Assert.Equal(new[] { time }, cursors.XCursor);
@@ -210,6 +212,7 @@ namespace TwinCAT.Scope2.Tests
                 axis.AxisMax = 50;
                 level.MoveCursor(10000);
                 Assert.Equal(new[] { 50.0 }, level.AxesValues);
+                Assert.Equal(new[] { 0, 1 }, moved.Distinct().ToArray());
 
                 Assert.Same(time, cursors.DeleteXCursor());
                 Assert.Same(level, cursors.DeleteYCursor());
