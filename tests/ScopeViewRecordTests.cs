@@ -298,6 +298,8 @@ namespace TwinCAT.Scope2.Tests
                 rig.Until(() => Math.Abs(rig.From + rig.Width - (rig.Scope.ScopeClient.EndTime - start)) < 2000);
                 rig.Click("Whole record");
                 rig.Until(() => rig.From == 0 && rig.Width >= rig.Scope.ScopeClient.EndTime - start);
+                ops.UndoTimePositionChange();
+                rig.Until(() => rig.Width == 500000);
                 rig.Graph.ClearValues();
                 ops.RenewDisplay();
                 rig.Until(() => rig.Graph.Count > 0);

@@ -780,7 +780,9 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib{
 			} catch (Exception err) {
 				Errorhandler(err);
 			} finally {
-				AddTimePosChange(new PositionTimeChangeset(this.displayWidth, this.positionAbsolute));
+				// The display group is already at the position a Goto above moved it to; the
+				// chart's position follows only with the frame.
+				AddTimePosChange(new PositionTimeChangeset(this.displayWidth, ParentChart.DisplayGroup != null ? ParentChart.DisplayGroup.Position : this.positionAbsolute));
 				foreach (ScopeViewControlChannel channel in ParentChart.Channels) {
 					channel.Style.CheckAutoMarks(displayWidth, ParentChart.ChartControl.Charts[0].Canvas.CanvasRect.Width);
 				}
