@@ -168,6 +168,8 @@ namespace TwinCAT.Scope2.Tests
                 rig.Scope.Operating.DisConnect(true);
                 Assert.Equal(ScopeViewControlStates.CONFIG, rig.Scope.State);
                 Assert.Equal(0, rig.Graph.Count + other.Count);
+                rig.Record();
+                Assert.Equal(ScopeViewControlStates.RECORD, rig.Scope.State);
                 Assert.Empty(rig.Errors);
             }
         }
