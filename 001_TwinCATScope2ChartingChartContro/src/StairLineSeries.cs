@@ -44,24 +44,17 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
         {
 			if (points == null || points.Length == 0)
 				return;
+			foreach (PointF p in points) {
+				if( graphPoints.Count > 0 ) {
+					graphPoints.Add(new Vector3(p.X, graphPoints[graphPoints.Count-1].Y, 0));
+				}
+				graphPoints.Add(new Vector3(p.X, p.Y, 0));
+			}
 			if (Marks) {
-				// One marker per value: the values held, (Count + 1) / 2, and the new ones. A grown
-				// buffer starts empty, so every marker is written again below.
-				CheckVBSize(points.Length + (graphPoints.Count + 1) / 2);
-				for (int j = 0; j < points.Length; j++) {
-					if (graphPoints.Count > 0) {
-						graphPoints.Add(new Vector3(points[j].X, graphPoints[graphPoints.Count - 1].Y, 0));
-					}
-					graphPoints.Add(new Vector3(points[j].X, points[j].Y, 0));
-				}
+				// One marker per value, (Count + 1) / 2. A grown buffer starts empty, so every
+				// marker is written again.
+				CheckVBSize((graphPoints.Count + 1) / 2);
 				ResetVBValues();
-			} else {
-				foreach (PointF p in points) {
-					if( graphPoints.Count > 0 ) {
-						graphPoints.Add(new Vector3(p.X, graphPoints[graphPoints.Count-1].Y, 0));
-					}
-					graphPoints.Add(new Vector3(p.X, p.Y, 0));
-				}
 			}
 			parentControl.Invalidate();
         }
