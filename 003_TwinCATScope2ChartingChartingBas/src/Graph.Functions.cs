@@ -644,8 +644,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
         #region Compare
         private bool CompareXSmaler(X x1, X x2)
         {
-            // Both sides are masked unless the mask is all ones. With the default mask of the
-            // constructor, masking always applies.
+            // Both sides are masked unless the mask is all ones, the constructor's default.
             if (xBitMask != 0xFFFFFFFFFFFFFFFF)
             {
                 x1 = xCalculator.MaskValue(x1, xBitMask);
