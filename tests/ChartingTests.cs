@@ -201,6 +201,11 @@ namespace TwinCAT.Scope2.Tests
                 s.Render();
                 s.Chart.AutoZoom = true;
                 s.Canvas.DefaultMouseMode = MouseMode.Zoom;
+                s.Drag(s.Px(7, 4), s.Px(3, 8));
+                Near(3, s.X.DisplayRange.Min); Near(7, s.X.DisplayRange.Max);
+                Near(4, s.Y.DisplayRange.Min); Near(8, s.Y.DisplayRange.Max);
+                s.X.ManualRange = new ValueRange(0, 10);
+                s.Y.ManualRange = new ValueRange(0, 10);
                 s.Drag(s.Px(2, 8), s.Px(6, 2));
                 Near(2, s.X.DisplayRange.Min); Near(6, s.X.DisplayRange.Max);
                 Near(2, s.Y.DisplayRange.Min); Near(8, s.Y.DisplayRange.Max);

@@ -238,7 +238,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             if (Math.Abs(e.MoveX) < 10 || Math.Abs(e.MoveY) < 10)
                 return;
 
-            Rectangle zoomrect = new Rectangle(e.StartLocation.X - canvas.Margin.Left, e.StartLocation.Y - canvas.Margin.Top, e.MoveX, e.MoveY);
+            Rectangle zoomrect = new Rectangle(e.StartLocation.X - canvas.Margin.Left + Math.Min(e.MoveX, 0), e.StartLocation.Y - canvas.Margin.Top + Math.Min(e.MoveY, 0), Math.Abs(e.MoveX), Math.Abs(e.MoveY));
 
             if (autoZoom)
             {
