@@ -196,6 +196,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             // unless already released.
             drawLine = new Line(ParentCanvas.Device);
             drawLine.Width = cursor.LineWidth;
+            SetPattern();
         }
 
         private void SetPattern()
