@@ -502,7 +502,12 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 			}
 			catch (Exception)
 			{
-				device.EndScene();
+				try
+				{
+					device.EndScene();
+				}
+				catch (Exception)
+				{}
 			}
 		}
 
@@ -648,7 +653,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 			if (ParentForm == null)
 				return 0;
 
-			Point locationOfCanvasOnScreen = ParentForm.PointToScreen(PointToScreen(Location));
+			Point locationOfCanvasOnScreen = PointToScreen(Point.Empty);
 			Screen activeScreen = Screen.FromPoint(locationOfCanvasOnScreen);
 
 			for (int i = 0; i < Screen.AllScreens.Length; i++)
