@@ -171,6 +171,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 			}
 
 			if(enabled) Resize();
+			if(enabled) SetGrid();
 
 			if(parentCanvas != null) parentCanvas.Invalidate();
 		}
