@@ -49,7 +49,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
                     // The next batch starts at this batch's last vertex, so the segment between
                     // batches is drawn.
                     xPos = endRange - 1;
-                    newRange = this.graphPoints.Count - endRange;
+                    newRange = this.graphPoints.Count - xPos;
                 }
 
                 // Marks
@@ -82,7 +82,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
                         Vector3[] range = this.graphPoints.GetRange(xPos, countRange).ToArray();
                         this.graph.DrawTransform(range, this.transformLine, Pen.Color);
                         xPos = endRange - 1;
-                        newRange = this.SelectedRange.Min + 1 - endRange;
+                        newRange = this.SelectedRange.Min + 1 - xPos;
                     }
                     if (this.Marks == true) {
                         Matrix viewBackup = this.parentControl.Device.Transform.View;
@@ -125,7 +125,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
                 // Points after the selection
                 int remainingCount = this.graphPoints.Count - 1 - this.SelectedRange.Max;
                 if (remainingCount > 0) {
-                    newRange = remainingCount;
+                    newRange = remainingCount + 1;
                     while (newRange > 1) {
                         // xPos continues from the selection, so this line starts at Max and joins
                         // the selected span.
@@ -134,7 +134,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
                         Vector3[] range = this.graphPoints.GetRange(xPos, countRange).ToArray();
                         this.graph.DrawTransform(range, this.transformLine, Pen.Color);
                         xPos = endRange - 1;
-                        newRange = this.graphPoints.Count - endRange;
+                        newRange = this.graphPoints.Count - xPos;
                     }
                     if (this.Marks == true) {
                         Matrix viewBackup = this.parentControl.Device.Transform.View;
