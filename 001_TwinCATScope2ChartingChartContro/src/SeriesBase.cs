@@ -172,8 +172,12 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             // refills the buffer from graphPoints.
             if (Marks)
             {
+                VertexBuffer previous = MarkerPoints;
                 CheckVBSize(graphPoints.Count);
-                AddVBPoint(xItem, yItem);
+                if (MarkerPoints != previous)
+                    ResetVBValues();
+                else
+                    AddVBPoint(xItem, yItem);
             }
             parentControl.Invalidate();
         }
@@ -298,7 +302,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             set
             {
                 xPanning = value;
-                transX = xShift + xPanning;
+                transX = -xShift + xPanning;
             }
         }
 
@@ -308,7 +312,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             set
             {
                 yPanning = value;
-                transY = yShift + yPanning;
+                transY = -yShift + yPanning;
             }
         }
 
@@ -341,9 +345,10 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
         {
             // Copies the pen's width, colour and dash style into the series properties, which keep
             // the Line and the other settings in step.
-            LineWidth = Pen.Width;
-            Color = Pen.Color;
-            Dashstyle = Pen.DashStyle;
+            Pen newPen = Pen;
+            LineWidth = newPen.Width;
+            Color = newPen.Color;
+            Dashstyle = newPen.DashStyle;
             if (PenChanged != null) PenChanged(this, new EventArgs());
             parentControl.Invalidate();
         }
