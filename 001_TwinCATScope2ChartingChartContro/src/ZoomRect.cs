@@ -82,7 +82,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 				left = (zoomRect.Left - parentCanvas.Margin.Left)
 					* 10000f / parentCanvas.CanvasRect.Width;
 
-				right = (zoomRect.Right - parentCanvas.Margin.Right)
+				right = (zoomRect.Right - parentCanvas.Margin.Left)
 					* 10000f / parentCanvas.CanvasRect.Width;
 
 				// Y is flipped because screen Y grows downward and world Y upward. With canvas
