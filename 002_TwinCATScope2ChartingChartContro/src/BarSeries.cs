@@ -177,9 +177,9 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
                         {
                             gp4.StartFigure();
                             gp4.FillMode = FillMode.Alternate;
-                            // This takes range + 1 markers from Min, that is Min through Max
-                            // inclusive.
-                            gp4.AddRectangles(markerRects.GetRange(SelectedRange.Min, range + 1).ToArray());
+                            // This takes range markers from Min, that is Min up to but not
+                            // including Max.
+                            gp4.AddRectangles(markerRects.GetRange(SelectedRange.Min, range).ToArray());
                         }
                         int endRange = points.Count - SelectedRange.Max;
                         if (endRange > 0)
