@@ -38,8 +38,9 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             else
             {
                 this.color = axis.Grid.Color;
-                this.pen = axis.Grid.Pen;
+                this.pen = (Pen)axis.Grid.Pen.Clone();
             }
+            this.dashStyle = this.pen.DashStyle;
             gPath = new GraphicsPath();
             DrawRectangle = new Rectangle(0,0,100,100);
             scaleMatrix = new Matrix();
@@ -191,7 +192,11 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             {
                 EnabledChanged(this, EventArgs.Empty);
             }
-            if(enabled) Resize();
+            if(enabled)
+            {
+                SetGrid();
+                Resize();
+            }
             if(parentCanvas != null) parentCanvas.Invalidate();
         }
 
@@ -409,6 +414,13 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             {
                 if(disposing)
                 {
+                    if(parentAxis != null)
+                    {
+                        parentAxis.VisibleBaseTicksChanged -= new EventHandler(parentAxis_BaseTicksChanged);
+                        parentAxis.VisibleChangedEvent -= new EventHandler(ParentAxis_VisibleChangedEvent);
+                        parentAxis.EnabledChanged -= new EventHandler(ParentAxis_EnabledChanged);
+                    }
+                    ParentCanvas = null;
                     if(pen != null)
                         pen.Dispose();
                     if(gPath != null)
