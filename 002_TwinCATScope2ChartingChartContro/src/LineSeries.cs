@@ -313,18 +313,18 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             int hitIndex = -1;
             int epsilon = 5;
 
-            // An empty line path gives -1, the same result as when no sample lies in the box.
-            if (gp1.PointCount <= 0)
+            // No points give -1, the same result as when no sample lies in the box.
+            if (points.Count <= 0)
                 return -1;
 
             using (Pen tmpPen = new Pen(Color.Red, epsilon))
             {
                 // Builds a box of ±epsilon pixels around the click, inverted through scaleMatrix
-                // only, with no shift or panning. Because the Y scale is negative, point.Y +
-                // epsilon gives the lower Y bound.
-                PointF leftTop = new PointF((point.X - epsilon - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0], (point.Y + epsilon - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3]);
-                PointF rightBottom = new PointF((point.X + epsilon - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0], (point.Y - epsilon - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3]);
-                PointF hit = new PointF((point.X - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0], (point.Y - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3]);
+                // and then shifted back by transX and transY. Because the Y scale is negative,
+                // point.Y + epsilon gives the lower Y bound.
+                PointF leftTop = new PointF((point.X - epsilon - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0] - transX, (point.Y + epsilon - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3] - transY);
+                PointF rightBottom = new PointF((point.X + epsilon - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0] - transX, (point.Y - epsilon - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3] - transY);
+                PointF hit = new PointF((point.X - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0] - transX, (point.Y - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3] - transY);
                 float bestDiff = 0;
                 for (int i = 0; i < points.Count; i++)
                 {
