@@ -327,7 +327,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             set
             {
                 xPanning = value;
-                transX = xShift + xPanning;
+                transX = -xShift + xPanning;
             }
         }
 
@@ -337,7 +337,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             set
             {
                 yPanning = value;
-                transY = yShift + yPanning;
+                transY = -yShift + yPanning;
                 ResetGPath();
             }
         }
