@@ -321,15 +321,15 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 				// Elements[3] is negative, so adding dist to the pixel Y gives the lower bound in
 				// chart units.
 				PointF pt1 = new PointF(
-					(point.X - dist - scaleMatrix.Elements[4])/scaleMatrix.Elements[0],
-					(point.Y + dist - scaleMatrix.Elements[5])/scaleMatrix.Elements[3]);
+					(point.X - dist - scaleMatrix.Elements[4])/scaleMatrix.Elements[0] - transX,
+					(point.Y + dist - scaleMatrix.Elements[5])/scaleMatrix.Elements[3] - transY);
 				PointF pt2 = new PointF(
-					(point.X + dist - scaleMatrix.Elements[4])/scaleMatrix.Elements[0],
-					(point.Y - dist - scaleMatrix.Elements[5])/scaleMatrix.Elements[3]);
+					(point.X + dist - scaleMatrix.Elements[4])/scaleMatrix.Elements[0] - transX,
+					(point.Y - dist - scaleMatrix.Elements[5])/scaleMatrix.Elements[3] - transY);
 
 
-				PointF cPt = new PointF((point.X- scaleMatrix.Elements[4])/scaleMatrix.Elements[0],
-					(point.Y- scaleMatrix.Elements[5])/scaleMatrix.Elements[3]);
+				PointF cPt = new PointF((point.X- scaleMatrix.Elements[4])/scaleMatrix.Elements[0] - transX,
+					(point.Y- scaleMatrix.Elements[5])/scaleMatrix.Elements[3] - transY);
 
 				float minDif = 0;
 				for (int i = 0; i < points.Count; i++)
