@@ -10,8 +10,8 @@ using TwinCAT.Scope2.Charting.ChartingBase;
 namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 {
 	/// <summary>
-	/// Represents a subgrid for an axis. If the axis already owns a subgrid, its color and pen
-	/// are reused; otherwise the subgrid is initialized with default style values.
+	/// Represents a subgrid for an axis. If the axis already owns a subgrid, its color and a copy
+	/// of its pen are reused; otherwise the subgrid is initialized with default style values.
 	/// </summary>
 	public class SubGrid : ISubGrid
 	{
@@ -77,7 +77,8 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 				color = Color.LightGray;
 				pen = new System.Drawing.Pen(color, lineWidth);
 				// The custom pattern is 1 unit on and 10 off, scaled by the pen width.
-				pen.DashStyle = DashStyle.Custom;
+				dashStyle = DashStyle.Custom;
+				pen.DashStyle = dashStyle;
 				pen.DashPattern = new float[] { 1.0F, 10.0F, 1.0F, 10.0F };
                 // This goes through the property, so the change event fires. gPath is still null
                 // here, so the rebuild is skipped and left to SetGrid and Resize at the end of the
@@ -87,7 +88,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 			else 
 			{
 				color = axis.SubGrid.Color;
-				pen = axis.SubGrid.Pen;
+				pen = (System.Drawing.Pen)axis.SubGrid.Pen.Clone();
 			}
 
 			// create new gPath
@@ -127,6 +128,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 						parentAxis.VisibleBaseTicksChanged -= new EventHandler(parentAxis_BaseTicksChanged);
 						parentAxis.VisibleChangedEvent -= new EventHandler(ParentAxis_VisibleChangedEvent);
 						parentAxis.EnabledChanged -= new EventHandler(ParentAxis_EnabledChanged);
+						parentAxis.LogarithmicChanged -= new EventHandler(parentAxis_LogarithmicChanged);
 						parentAxis = null;
 					}
 				}
@@ -261,7 +263,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 			if(EnabledChanged != null) EnabledChanged(this, EventArgs.Empty);
 
 			// recalculate grid
-			if (enabled) Resize();
+			if (enabled) { SetGrid(); Resize(); }
 			
 			if(parentCanvas != null) parentCanvas.Invalidate();
 		}
