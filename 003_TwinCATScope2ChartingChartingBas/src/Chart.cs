@@ -824,17 +824,21 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 
         protected virtual void OnXAxesCleared()
         {
-            foreach (Axis x in SubElements)
+            foreach (object o in SubElements)
             {
+                Axis x = o as Axis;
+                if (x == null)
+                    continue;
                 if (x.Direction == Orientation.Horizontal)
                 {
                     canvas.RemoveGrid(x.Grid);
                     canvas.RemoveSubGrid(x.SubGrid);
+                    x.Grid = null;
+                    x.SubGrid = null;
                 }
-                x.Grid = null;
-                x.SubGrid = null;
             }
             SubElements.Clear();
+            SubElements.Add(titleLabel);
             foreach (Axis x in yAxes)
             {
                 SubElements.Add(x);
@@ -877,17 +881,21 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 
         protected virtual void OnYAxesCleared()
         {
-            foreach (Axis x in SubElements)
+            foreach (object o in SubElements)
             {
+                Axis x = o as Axis;
+                if (x == null)
+                    continue;
                 if (x.Direction == Orientation.Vertical)
                 {
                     canvas.RemoveGrid(x.Grid);
                     canvas.RemoveSubGrid(x.SubGrid);
+                    x.Grid = null;
+                    x.SubGrid = null;
                 }
-                x.Grid = null;
-                x.SubGrid = null;
             }
             SubElements.Clear();
+            SubElements.Add(titleLabel);
             foreach (Axis x in xAxes)
             {
                 SubElements.Add(x);
