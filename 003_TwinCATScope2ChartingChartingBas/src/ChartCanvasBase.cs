@@ -122,6 +122,10 @@ using System.Threading;
                     selectedGraph.Dispose();
                     selectedGraph = null;
                 }
+                if (scaleWheelTimer != null)
+                {
+                    scaleWheelTimer.Dispose();
+                }
             }
             base.Dispose(disposing);
         }
