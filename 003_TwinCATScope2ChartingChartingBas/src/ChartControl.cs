@@ -153,8 +153,9 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 				}
 
 				// Build a graphics buffer the size of the client rectangle
-				grafx = context.Allocate(CreateGraphics(),
-					new Rectangle(0, 0, Width, Height));
+				using (Graphics targetGraphics = CreateGraphics())
+					grafx = context.Allocate(targetGraphics,
+						new Rectangle(0, 0, Width, Height));
 			}
             catch (Exception err)
             {
@@ -231,6 +232,8 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 
         private void SetBrush() 
         {
+            Brush oldBrush = brush;
+
             if (gradientBackground)
             {
                 // The second gradient colour is the back colour with each RGB channel scaled to 85
@@ -249,6 +252,9 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             }
             else
                 brush = new SolidBrush(this.BackColor);
+
+            if (oldBrush != null && oldBrush != brush)
+                oldBrush.Dispose();
 
             this.Invalidate();
         }
