@@ -566,7 +566,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             if (!maxSize.IsEmpty)
             {
                 if (this.size.Height > this.maxSize.Height ||
-                    this.size.Width > this.maxSize.Width) this.size = this.maxSize;
+                    this.size.Width > this.maxSize.Width) this.Size = new Size(Math.Min(this.size.Width, this.maxSize.Width), Math.Min(this.size.Height, this.maxSize.Height));
             }
         }
         protected virtual void OnMarginChanged()
