@@ -506,7 +506,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
 							// On a logarithmic axis the range is held in exponents, so the
 							// interpolated exponent is raised to base 10. With Min 1, Difference 2
 							// and position 0.5 this gives 10^2 = 100.
-							dy[i] = Math.Pow(10,parentChart.YAxes[i].DisplayRange.Min + position * parentChart.YAxes[i].DisplayRange.Difference);
+							dy[i] = Math.Pow(10,parentChart.YAxes[i].LabelRange.Min + position * parentChart.YAxes[i].LabelRange.Difference);
 						}
 					}
 
