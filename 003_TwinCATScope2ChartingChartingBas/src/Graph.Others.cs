@@ -388,9 +388,11 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 xDif = xExtreme.Difference;
                 xMin = xExtreme.Min;
             } //if
-            // The same mapping as in SetValuesResetAll, without the zero-width guard. A positive
+            // The same mapping as in SetValuesResetAll. A positive
             // shift moves the zero line by the shift in canvas units. Example: display min 20,
             // shift 5, factor 200 gives XZero -3000.
+            if (xDif == 0)
+                xDif = 1;
             double xFactor = 10000.0 / xDif;
             if (xAxis.Logarithmic)
                 series.XZero = 0;
@@ -414,6 +416,8 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 yDif = yExtreme.Difference;
                 yMin = yExtreme.Min;
             } //if
+            if (yDif == 0)
+                yDif = 1;
             double yFactor = 10000.0 / yDif;
             if (yAxis.Logarithmic)
                 series.YZero = 0;
@@ -448,8 +452,10 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 xDif = xExtreme.Difference;
                 xMin = xExtreme.Min;
             } //if
-            // The same mapping as in SetValuesResetAll, without the zero-width guard and without
+            // The same mapping as in SetValuesResetAll, without
             // the shift correction.
+            if (xDif == 0)
+                xDif = 1;
             double xFactor = 10000.0 / xDif;
             series.XZero =
                 xAxis.Logarithmic ? 0 : (float)(-xMin * xFactor);
@@ -466,6 +472,8 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 yDif = yExtreme.Difference;
                 yMin = yExtreme.Min;
             } //if
+            if (yDif == 0)
+                yDif = 1;
             double yFactor = 10000.0 / yDif;
             series.YZero =
                 yAxis.Logarithmic ? 0 : (float)(-yMin * yFactor);
