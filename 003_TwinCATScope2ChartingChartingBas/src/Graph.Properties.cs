@@ -1014,7 +1014,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             // Turning selection off drops the current range.
             if (!selectable)
             {
-                selectedRange = new Range<int>();
+                SelectedRange = new Range<int>();
             } //if
             if (SelectableChanged != null)
             {
