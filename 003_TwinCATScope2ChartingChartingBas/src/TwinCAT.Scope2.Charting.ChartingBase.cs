@@ -1200,6 +1200,8 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             // magnitudes snap max. Example: (0; 100) moved by 13 with 1 place snaps 113 to 110 and
             // returns (10; 110).
             double difference = inRange.Difference;
+            // A zero width has no grid, so the range is only shifted.
+            if (difference == 0) return new ValueRange(inRange.Min + move, inRange.Max + move);
             double min;
             int massderungzehnerpotenz;
             double grundfaktor;
