@@ -547,8 +547,8 @@ namespace TwinCAT.Scope2.ScopeClient
                         // The common window is the smallest end time across all targets. A value
                         // of 0 means not yet set.
                         if (minEndTime == 0 || tc.EndTime < minEndTime) minEndTime = tc.EndTime;
-                        if (tc.RunStartTime == 0 || tc.RunStartTime > maxStartTime) maxStartTime = tc.RunStartTime;
-                        if (tc.RecordStartTime == 0 || tc.RecordStartTime > maxRecStartTime) maxRecStartTime = tc.RecordStartTime;
+                        if (tc.RunStartTime > maxStartTime) maxStartTime = tc.RunStartTime;
+                        if (tc.RecordStartTime > maxRecStartTime) maxRecStartTime = tc.RecordStartTime;
                     }
                     if (minEndTime < this.recordStartTime)
                     {
@@ -684,10 +684,10 @@ namespace TwinCAT.Scope2.ScopeClient
             Thread rec = new Thread(delegate()
 			{ 
                 // Times are in 100 ns ticks, so dividing by 10000 gives milliseconds. The thread
-                // waits as long as endTime lies ahead of the trigger start time, then calls
+                // waits until endTime reaches the trigger start time, then calls
                 // StartRecord. StartRecord throws if the trigger time is outside [runStartTime,
                 // endTime], and that exception is not caught on this background thread.
-                if (this.endTime >= triggerStartTime) Thread.Sleep((int)((this.endTime-triggerStartTime)/10000));
+                if (triggerStartTime > this.endTime) Thread.Sleep((int)((triggerStartTime-this.endTime)/10000));
                 this.StartRecord(triggerStartTime);
 			});
             // As a background thread, it does not keep the process alive if the application exits
