@@ -552,6 +552,7 @@ namespace TwinCAT.Scope2.ScopeClient
         /// Server send no reply.</exception>
         public void StartRecord()
         {
+			stopByTrigger = false;
 			try
 			{
 				// Only TimeRun starts the server here. TriggeredRun just arms the trigger groups,
@@ -785,7 +786,7 @@ namespace TwinCAT.Scope2.ScopeClient
 							Thread.Sleep(25);
 						else
 						{
-							recordOutput.StartTime = EndTime;
+							recordOutput.StopTime = EndTime;
 							break;
 						}
 					}
@@ -1035,8 +1036,8 @@ namespace TwinCAT.Scope2.ScopeClient
 		/// trigger has received signaled for a stop trigger.</param>
 		internal void AddTriggeredStopTime(long triggerTime)
 		{
-            // Only the first stop trigger is taken. Later ones are ignored, since nothing in this
-            // class clears stopByTrigger.
+            // Only the first stop trigger of a record is taken. Later ones are ignored until
+            // StartRecord clears stopByTrigger.
             if (!stopByTrigger)
 			{
 				triggerStopTime = triggerTime;
