@@ -1743,7 +1743,7 @@ namespace TwinCAT.Scope2.ScopeClient
 			ReceiveSingleGroup receiveGroup = new ReceiveSingleGroup(this, ClientDataFrameTime, ClientSampleTime, ClientSamplesPerFrame, maxResolution);
 			receiveGroups.Add(receiveGroup);
 
-			// create send group description and return the server's receive group handle
+			// create send group description; the group's own handle is returned
 			SendGroupDescription description = new SendGroupDescription(new SendFrameTimes(receiveGroup.Handle, ClientSampleTime, ClientSamplesPerFrame, ClientDataFrameTime, ClientInfoFrameTime));
 			AdsStream writeStream = description.ToAdsStream();
 			AdsStream readStream = new AdsStream(4);
@@ -1801,7 +1801,7 @@ namespace TwinCAT.Scope2.ScopeClient
 		public void RemoveGroup(int hGroup) {
 			ReceiveSingleGroup delGroup = receiveGroups.Find(delegate(ReceiveSingleGroup rg)
 			{
-				return rg.ServerHandle == hGroup;
+				return rg.Handle == hGroup;
 			});
 			RemoveGroup (delGroup);
 		}
