@@ -167,10 +167,10 @@ namespace TwinCAT.Scope2.ScopeClient
                         }
                         else
                         {
-                            // An OR against a result that is already true stays true, so the loop
-                            // stops here. Any later AND sets are then never checked; A, OR B, AND
-                            // C with A released fires even when C is not released.
-                            if (allReleased) break;
+                            // An OR against a result that is already true stays true, so this set
+                            // is skipped. Later AND sets are still checked; A, OR B, AND C with A
+                            // released fires only when C is also released.
+                            if (allReleased) continue;
                             allReleased |= singleSet.Released;
                         }
                     }
