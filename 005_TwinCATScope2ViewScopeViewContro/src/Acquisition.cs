@@ -472,7 +472,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 // This goes through the setter, so the CONFIG-state check and UnsavedChanges
                 // apply, and OversampleChanged fires.
                 Oversample = taskId;
-                if (origOversample == 0) {
+                if (origOversample == 0 && taskId != 0) {
                     // Example: with a sample time of 10000 and taskId 4, this sets 2500.
                     SampleTime = this.sampleTime / taskId;
                 }
@@ -1187,8 +1187,11 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 
                     arrayLength = value;
 
-                    // Changing the length does not recompute VariableSize or Oversample here.
-                    // Those are updated by the IsArray and ForceOversampling hooks.
+                    // Changing the length recomputes VariableSize, and Oversample when forced
+                    // oversampling applies to an array.
+                    if (forceOversampling && isArray)
+                        Oversample = (uint)arrayLength;
+                    SetVariableSize();
                     OnArrayLengthChanged();
                 }
             }
