@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using TwinCAT.Ads;
 
 namespace TwinCAT.Scope2.View.ScopeViewControlLib
@@ -28,7 +29,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
         internal BinaryFileHeader(string name,long StartTime, long EndTime, BinaryChannelHeader[] cheader)
         {
            Name = name.ToCharArray();
-           NameSize = Name.Length;
+           NameSize = Encoding.UTF8.GetByteCount(Name);
 
            this.StartTime = StartTime;
            this.EndTime = EndTime;
@@ -90,7 +91,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
     {
         /// <summary>
         /// The byte counts after each field describe the on-disk layout. HeaderSize counts the
-        /// string lengths as chars.
+        /// string lengths as UTF-8 bytes.
         /// </summary>
         internal long HeaderSize;       //8 Bytes
         internal int NameSize;          //4 Bytes
@@ -130,20 +131,20 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
         internal BinaryChannelHeader(string name,Acquisition acquise,ChannelStyle style)
         {
             this.Name = name.ToCharArray();
-            this.NameSize = name.Length;
+            this.NameSize = Encoding.UTF8.GetByteCount(this.Name);
 
             this.NetId = acquise.AmsNetIdString.ToCharArray();
-            this.NetIdSize = NetId.Length;
+            this.NetIdSize = Encoding.UTF8.GetByteCount(NetId);
 
             this.Port = acquise.TargetPort;
             this.Sampletime = acquise.SampleTime;
             this.SymbolBased = acquise.IsSymbolBased;
 
             this.symbolName = acquise.SymbolName.ToCharArray();
-            this.SymbolNameSize = symbolName.Length;
+            this.SymbolNameSize = Encoding.UTF8.GetByteCount(symbolName);
 
             this.SymbolComment = acquise.SymbolComment.ToCharArray();
-            this.SymbolCommentSize = SymbolComment.Length;
+            this.SymbolCommentSize = Encoding.UTF8.GetByteCount(SymbolComment);
 
             this.IndexGroup = acquise.IndexGroup;
             this.IndexOffset = acquise.IndexOffset;
@@ -151,7 +152,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             // The data type is stored twice: once as its enum name text and once as its numeric
             // id.
             this.DataType = acquise.DataType.ToString().ToCharArray();
-            this.DataTypeSize = DataType.Length;
+            this.DataTypeSize = Encoding.UTF8.GetByteCount(DataType);
 
             this.DataTypeId = (int)acquise.DataType;
             this.VariableSize = (int)acquise.VariableSize;
