@@ -795,9 +795,9 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 			if (parentChannel!=null)
 			{
 				parentChannel.UnsavedChanges = true;
-				// Only parentChannel is checked before ChartChannel is used; a null chart series
-				// would throw here.
-				parentChannel.ChartChannel.MarkSize = (float)markSize;
+				// The chart series is updated only once it exists; InitGraph applies the size later.
+				if (parentChannel.ChartChannel != null)
+					parentChannel.ChartChannel.MarkSize = (float)markSize;
 				CheckMarksVisibility();
 			}
 			if (MarkSizeChanged!=null) 
@@ -836,9 +836,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 		//----------------------------------------------------------------
 		protected internal virtual void OnTimeShiftChanged()
 		{
-			// Only parentChannel is checked here, not ChartChannel, so this handler must not run
-			// before the chart series exists.
-			if (parentChannel!=null)
+			// Before the chart series exists nothing is pushed; InitGraph applies the shift later.
+			if (parentChannel!=null && parentChannel.ChartChannel!=null)
 			{
 				parentChannel.UnsavedChanges = true;
                 // The time shift is multiplied by 10000 and then divided by 1000, so the stored
@@ -888,8 +887,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 		protected internal virtual void OnScaleFactorChanged()
 		{
 			// Like the other Y settings, a new scale factor rescales the axis and forces the chart
-			// to redraw, but here ChartChannel is not null-checked.
-			if (parentChannel!=null)
+			// to redraw once the chart series exists.
+			if (parentChannel!=null && parentChannel.ChartChannel!=null)
 			{
 				parentChannel.UnsavedChanges = true;
 				parentChannel.ChartChannel.YScaleFactor = scaleFactor;
