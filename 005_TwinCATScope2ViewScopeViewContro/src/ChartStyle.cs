@@ -835,6 +835,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 
 		public override string ToString()
 		{
+			if(parentChart == null)
+				return base.ToString();
 			return parentChart.Name + ".Style";
 		}
 		#endregion // Public Interface
