@@ -85,6 +85,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 		}
 
 		internal CursorModule(ScopeViewControlChart parent)
+			: this()
 		{
 			ParentChart = parent;
 		}
