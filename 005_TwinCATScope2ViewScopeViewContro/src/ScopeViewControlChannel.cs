@@ -626,7 +626,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 							point = (double)point + style.Offset;
 							// The result is returned as a byte only when it is a whole number: 1.0
 							// becomes byte 1, while 2.5 stays double.
-							byte btmp = Convert.ToByte(point);
+							byte btmp = ((double)point > byte.MinValue - 0.5 && (double)point < byte.MaxValue + 0.5) ? Convert.ToByte(point) : (byte)0;
 							if (btmp == (double)point)
 								point = btmp;
 							break;
@@ -637,25 +637,25 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 							// 27.0. That is whole, so it comes back as short 27; with scale 0.3
 							// the result 16.6 stays a double.
 							point = style.Offset + (((short)point) & ((short)style.BitMask)) * style.ScaleFactor;
-							short stmp = Convert.ToInt16(point);
+							short stmp = ((double)point > short.MinValue - 0.5 && (double)point < short.MaxValue + 0.5) ? Convert.ToInt16(point) : (short)0;
 							if (stmp == (double)point)
 								point = stmp;
 							break;
 						case Scope2DataType.INT32:
 							point = style.Offset + (((int)point) & ((int)style.BitMask)) * style.ScaleFactor;
-							int itmp = Convert.ToInt32(point);
+							int itmp = ((double)point > int.MinValue - 0.5 && (double)point < int.MaxValue + 0.5) ? Convert.ToInt32(point) : 0;
 							if (itmp == (double)point)
 								point = itmp;
 							break;
 						case Scope2DataType.INT64:
 							point = style.Offset + (((long)point) & ((long)style.BitMask)) * style.ScaleFactor;
-							long ltmp = Convert.ToInt64(point);
+							long ltmp = ((double)point > long.MinValue - 0.5 && (double)point < long.MaxValue + 0.5) ? Convert.ToInt64(point) : 0;
 							if (ltmp == (double)point)
 								point = ltmp;
 							break;
 						case Scope2DataType.SBYTE:
 							point = style.Offset + (((sbyte)point) & ((sbyte)style.BitMask)) * style.ScaleFactor;
-							sbyte sbtmp = Convert.ToSByte(point);
+							sbyte sbtmp = ((double)point > sbyte.MinValue - 0.5 && (double)point < sbyte.MaxValue + 0.5) ? Convert.ToSByte(point) : (sbyte)0;
 							if (sbtmp == (double)point)
 								point = sbtmp;
 							break;
@@ -674,13 +674,13 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 							point = style.Offset + (((ushort)point) & ((ushort)style.BitMask)) * style.ScaleFactor;
 							if ((double)point >= 0)
 							{
-								ushort i16tmp = Convert.ToUInt16(point);
+								ushort i16tmp = ((double)point < ushort.MaxValue + 0.5) ? Convert.ToUInt16(point) : (ushort)0;
 								if (i16tmp == (double)point)
 									point = i16tmp;
 							}
 							else
 							{
-								short i16tmp = Convert.ToInt16(point);
+								short i16tmp = ((double)point > short.MinValue - 0.5) ? Convert.ToInt16(point) : (short)0;
 								if (i16tmp == (double)point)
 									point = i16tmp;
 							}
@@ -689,13 +689,13 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 							point = style.Offset + (((uint)point) & ((uint)style.BitMask)) * style.ScaleFactor;
 							if ((double)point >= 0)
 							{
-								uint u32tmp = Convert.ToUInt32(point);
+								uint u32tmp = ((double)point < uint.MaxValue + 0.5) ? Convert.ToUInt32(point) : 0;
 								if (u32tmp == (double)point)
 									point = u32tmp;
 							}
 							else
 							{
-								int i32tmp = Convert.ToInt32(point);
+								int i32tmp = ((double)point > int.MinValue - 0.5) ? Convert.ToInt32(point) : 0;
 								if (i32tmp == (double)point)
 									point = i32tmp;
 							}
@@ -704,20 +704,20 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 							point = style.Offset + (((ulong)point) & ((ulong)style.BitMask)) * style.ScaleFactor;
 							if ((double)point >= 0)
 							{
-								ulong utmp = Convert.ToUInt64(point);
+								ulong utmp = ((double)point < ulong.MaxValue + 0.5) ? Convert.ToUInt64(point) : 0;
 								if (utmp == (double)point)
 									point = utmp;
 							}
 							else
 							{
-								long i64tmp = Convert.ToInt64(point);
+								long i64tmp = ((double)point > long.MinValue - 0.5) ? Convert.ToInt64(point) : 0;
 								if (i64tmp == (double)point)
 									point = i64tmp;
 							}
 							break;
 						case Scope2DataType.BYTE:
 							point = style.Offset + (((byte)point) & ((byte)style.BitMask)) * style.ScaleFactor;
-							byte tmp = Convert.ToByte(point);
+							byte tmp = ((double)point > byte.MinValue - 0.5 && (double)point < byte.MaxValue + 0.5) ? Convert.ToByte(point) : (byte)0;
 							if (tmp == (double)point)
 								point = tmp;
 							break;
