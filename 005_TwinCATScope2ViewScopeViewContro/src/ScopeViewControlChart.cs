@@ -657,7 +657,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
 
         internal void ResumChartLayout()
         {
-            this.ChartControl.SuspendLayout();
+            this.ChartControl.ResumeLayout();
         }
 
         /// <summary>
