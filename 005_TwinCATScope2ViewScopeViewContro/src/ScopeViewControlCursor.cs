@@ -158,7 +158,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     // it is then reset to null for the next round.
                     if (cursorCollect == null) //new axes values to collect
                     {
-                        cursorCollect = new double[axesCount];
+                        cursorCollect = new double[parentCursorModule.ParentChart.Style.StackedYAxes == true ? axesCount : axesCount * chartCursor.Count];
                         cursorCollect.Initialize();
                     }
 
