@@ -209,7 +209,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             // Reacting to the new action needs a parent module, and it may ask the user to switch
             // the scope's stop or run mode. Declining leaves the mode unchanged while the action
             // stays set.
-            if (triggerAction == TriggerEventAction.RING)
+            if (parentTriggerModule != null && triggerAction == TriggerEventAction.RING)
             {
                 if (parentTriggerModule.ParentScope.Operating.StopMode != StopMode.RING)
                 {
@@ -222,7 +222,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     }
                 }
             }
-            if (triggerAction == TriggerEventAction.REPORT)
+            if (parentTriggerModule != null && triggerAction == TriggerEventAction.REPORT)
             {
                 if (parentTriggerModule.ParentScope.Operating.RunMode != RunMode.REQUEST)
                 {
