@@ -383,8 +383,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
             get { 
                 // Without a parent the table keeps the constructor's 16 grey entries. With one,
                 // the scope's axis colours fill slots from 0 and the chart's axis colours fill
-                // slots from 8, so the scope table must hold at most 8 entries and the chart at
-                // most 8 axes, or the writes overlap or run past the 16-slot array. Example: 3
+                // slots from 8, so the scope table must hold at most 8 entries or the writes
+                // overlap; chart axes beyond the eighth are not written. Example: 3
                 // chart axes write slots 8, 9 and 10.
                 if(parentAxis != null)
                 {
@@ -395,7 +395,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                     for(i=0; i<this.parentAxis.ParentChart.ParentScope.AxisColorTable.Length;i++)
                         this.colorTable[i] = this.parentAxis.ParentChart.ParentScope.AxisColorTable[i].ToArgb();
 
-                    for(i=0; i<this.parentAxis.ParentChart.Axes.Count; i++)
+                    for(i=0; i<this.parentAxis.ParentChart.Axes.Count && i + 8 < this.colorTable.Length; i++)
                         this.colorTable[i + 8] = this.parentAxis.ParentChart.Axes[i].Style.Color.ToArgb();
                 }
 
