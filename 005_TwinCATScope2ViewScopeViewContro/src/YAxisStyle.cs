@@ -350,6 +350,7 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib {
                     if(axisMax == 0 && axisMin == 0 ) {
                         axisMin = parentAxis.ChartAxis.DisplayRange.Min;
                         axisMax = parentAxis.ChartAxis.DisplayRange.Max;
+                        parentAxis.ChartAxis.ManualRange = new ValueRange(axisMin, axisMax);
                     }
                     // Manual scaling switches off grow-only so that channels follow the fixed
                     // range.
