@@ -296,12 +296,12 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
             int lastIndex = -1;
             int tollerance = 5;
 
-            if (gp1.PointCount <= 0) return -1;
+            if (points.Count <= 0) return -1;
 
             // convert screen to userspace
-            PointF tmpPointMin = new PointF((point.X - tollerance - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0], (point.Y + tollerance - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3]);
-            PointF tmpPointMax = new PointF((point.X + tollerance - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0], (point.Y - tollerance - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3]);
-            PointF point2 = new PointF((point.X - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0], (point.Y - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3]);
+            PointF tmpPointMin = new PointF((point.X - tollerance - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0] - transX, (point.Y + tollerance - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3] - transY);
+            PointF tmpPointMax = new PointF((point.X + tollerance - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0] - transX, (point.Y - tollerance - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3] - transY);
+            PointF point2 = new PointF((point.X - scaleMatrix.Elements[4]) / scaleMatrix.Elements[0] - transX, (point.Y - scaleMatrix.Elements[5]) / scaleMatrix.Elements[3] - transY);
             float smallestMu = 0;
             using (Pen pen = new Pen(Color.Red, tollerance))
             {

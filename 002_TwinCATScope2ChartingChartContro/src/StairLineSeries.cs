@@ -313,7 +313,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 			int hitPt = -1;
 			int dist = 5;
 
-			if (gp1.PointCount <= 0) 
+			if (points.Count <= 0) 
 				return -1;
 
 			using (Pen pen = new Pen(Color.Red, dist))
