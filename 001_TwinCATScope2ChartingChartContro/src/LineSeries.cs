@@ -192,14 +192,14 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             
             // Assert the point in  TwinCAT logical chart resolution coordinates (000 .. 9999).
             Microsoft.DirectX.Vector2 lowerLimit = new Microsoft.DirectX.Vector2(
-				(point.X - sizeRect.Left - hitSnap) * 10000 / sizeRect.Width,
-				(sizeRect.Height - point.Y + sizeRect.Top - hitSnap) * 10000 / sizeRect.Height);
+				(point.X - sizeRect.Left - hitSnap) * 10000 / sizeRect.Width - transX,
+				(sizeRect.Height - point.Y + sizeRect.Top - hitSnap) * 10000 / sizeRect.Height - transY);
 			Microsoft.DirectX.Vector2 upperLimit = new Microsoft.DirectX.Vector2(
-				(point.X - sizeRect.Left + hitSnap) * 10000 / sizeRect.Width,
-				(sizeRect.Height - point.Y + sizeRect.Top + hitSnap) * 10000 / sizeRect.Height);
+				(point.X - sizeRect.Left + hitSnap) * 10000 / sizeRect.Width - transX,
+				(sizeRect.Height - point.Y + sizeRect.Top + hitSnap) * 10000 / sizeRect.Height - transY);
 			Microsoft.DirectX.Vector2 pointVect = new Microsoft.DirectX.Vector2(
-				(point.X - sizeRect.Left) * 10000 / sizeRect.Width,
-				(sizeRect.Height - point.Y + sizeRect.Top) * 10000 / sizeRect.Height);
+				(point.X - sizeRect.Left) * 10000 / sizeRect.Width - transX,
+				(sizeRect.Height - point.Y + sizeRect.Top) * 10000 / sizeRect.Height - transY);
             
             float minDistance = 0;
 			for (int i = 0; i < graphPoints.Count; i++)

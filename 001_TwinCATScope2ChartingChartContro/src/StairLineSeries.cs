@@ -270,14 +270,14 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             else
             {
                 Vector2 lowerLimit = new Vector2(
-                    (point.X - sizeRect.Left - hitSnap) * 10000 / sizeRect.Width,
-                    (sizeRect.Height - point.Y + sizeRect.Top - hitSnap) * 10000 / sizeRect.Height);
+                    (point.X - sizeRect.Left - hitSnap) * 10000 / sizeRect.Width - transX,
+                    (sizeRect.Height - point.Y + sizeRect.Top - hitSnap) * 10000 / sizeRect.Height - transY);
                 Vector2 upperLimit = new Vector2(
-                    (point.X - sizeRect.Left + hitSnap) * 10000 / sizeRect.Width,
-                    (sizeRect.Height - point.Y + sizeRect.Top + hitSnap) * 10000 / sizeRect.Height);
+                    (point.X - sizeRect.Left + hitSnap) * 10000 / sizeRect.Width - transX,
+                    (sizeRect.Height - point.Y + sizeRect.Top + hitSnap) * 10000 / sizeRect.Height - transY);
                 Vector2 pointVect = new Vector2(
-                    (point.X - sizeRect.Left) * 10000 / sizeRect.Width,
-                    (sizeRect.Height - point.Y + sizeRect.Top) * 10000 / sizeRect.Height);
+                    (point.X - sizeRect.Left) * 10000 / sizeRect.Width - transX,
+                    (sizeRect.Height - point.Y + sizeRect.Top) * 10000 / sizeRect.Height - transY);
 
                 float minDistance = 0;
                 // Only even vertices are tested, because the odd ones are step corners, not data
