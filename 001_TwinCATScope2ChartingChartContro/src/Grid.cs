@@ -38,9 +38,9 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 				
 			else
 			{
-				// Takes over the colour and the pen object of the axis's existing grid.
+				// Takes over the colour and a copy of the pen of the axis's existing grid.
 				color											= axis.Grid.Color;
-				pen												= axis.Grid.Pen;
+				pen												= (Pen)axis.Grid.Pen.Clone();
 			}
 
 			Scale											= new Matrix();

@@ -54,8 +54,8 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             parentAxis = axis;
             ParentCanvas = canvas;
             // If the axis has no sub grid yet, the defaults are light grey, width 1 and five
-            // subdivisions. Otherwise colour and pen come from the axis Grid, and subdivisions
-            // stay 0, which yields no lines until set.
+            // subdivisions. Otherwise colour and a copy of the pen come from the axis Grid, and
+            // subdivisions stay 0, which yields no lines until set.
             if (axis.SubGrid == null)
             {
                 color = Color.LightGray;
@@ -68,7 +68,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             else
             {
                 color = axis.Grid.Color;
-                pen = axis.Grid.Pen;
+                pen = (Pen)axis.Grid.Pen.Clone();
             }
             // InitGridLine must run before SetGrid, which fills the list it creates. Resize
             // replaces this placeholder Scale.
