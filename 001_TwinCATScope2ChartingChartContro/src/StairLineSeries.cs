@@ -32,10 +32,10 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
 			}
 			graphPoints.Add(new Vector3(xItem, yItem, 0));
 			if (Marks) {
-				// The marker buffer holds one vertex per value, not per stored vertex, so the
-				// vertex count is halved.
-				CheckVBSize(graphPoints.Count / 2);
-				AddVBPoint(xItem, yItem);
+				// The marker buffer holds one vertex per value, (Count + 1) / 2. Each marker sits at
+				// an even vertex, and a grown buffer starts empty, so every marker is written again.
+				CheckVBSize((graphPoints.Count + 1) / 2);
+				ResetVBValues();
 			}
 			parentControl.Invalidate();
 		}
