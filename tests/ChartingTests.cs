@@ -189,6 +189,11 @@ namespace TwinCAT.Scope2.Tests
                 Assert.True(s.Drawn(bmp, 5, Math.Sqrt(3 * 47), Color.Red));
                 s.Y.LabelFormatType = LabelFormatType.NumericShort;
                 s.X.LabelFormatType = LabelFormatType.TimeSpan;
+
+                // The chart's title label stands among the axes it clears.
+                s.Chart.XAxes.Clear();
+                s.Chart.YAxes.Clear();
+                Assert.Empty(s.Chart.YAxes);
             }
         }
 
@@ -417,6 +422,16 @@ namespace TwinCAT.Scope2.Tests
                 g.Add(12.0, 12.0);
                 Bitmap bmp = s.Render();
                 Assert.True(s.Drawn(bmp, 5, 5, Color.Red) && s.Drawn(bmp, 8, 8, Color.Red) && s.Drawn(bmp, 11, 11, Color.Red));
+                Assert.Equal(2, g.HitPoint(s.Px(12, 12)));
+
+                // While a pan is dragged, the rolled graph moves with the mouse.
+                s.Canvas.DefaultMouseMode = MouseMode.Panning;
+                s.Mouse("OnMouseMove", s.Px(6, 6), MouseButtons.None);
+                s.Mouse("OnMouseDown", s.Px(6, 6));
+                s.Mouse("OnMouseMove", s.Px(5, 6));
+                s.Canvas.DrawToBitmap(bmp, s.Canvas.Bounds);
+                Assert.True(s.Drawn(bmp, 7, 8, Color.Red) && s.Drawn(bmp, 10, 11, Color.Red));
+                s.Mouse("OnMouseUp", s.Px(5, 6));
             }
         }
     }

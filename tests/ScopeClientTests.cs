@@ -183,21 +183,29 @@ namespace TwinCAT.Scope2.Tests
         public void ThresholdInTheValuesReleasesTheStopTrigger()
         {
             WriteVariable(32, 7);
+            WriteVariable(36, 7);
             using (TcAdsScopeClient client = Connect(RunMode.TimeRun, StopMode.RING))
             {
                 ClientChannel channel = client.AddChannel("variable", AmsNetId.Local, false, Variable(32), SampleTime);
+                ClientChannel other = client.AddChannel("other", AmsNetId.Local, false, Variable(36), SampleTime);
                 TriggerGroup trigger = client.AddTriggerGroup(TriggerEventAction.StopClient);
+                // The sets combine left to right: (variable or variable above 100) and other.
                 TcAdsScopeClientSingleTriggerSet set = trigger.AddSingleTriggerSet(channel, TriggerCombineOptions.None, TriggerReleaseOptions.None, 40);
+                trigger.AddSingleTriggerSet(channel, TriggerCombineOptions.None, TriggerReleaseOptions.None, 100);
+                trigger.AddSingleTriggerSet(other, TriggerCombineOptions.ANDING, TriggerReleaseOptions.None, 40);
                 long released = 0;
                 trigger.TriggerReleasedEvent += (s, e) => released = e.Timestamp;
                 client.SetRecordMode(RecordLength);
                 client.StartRecord();
                 Thread.Sleep(300);
                 Assert.False(set.Released);
-                long written = DateTime.UtcNow.ToFileTimeUtc();
                 WriteVariable(32, 42);
+                Until(() => set.Released);
+                Thread.Sleep(300);
+                Assert.Equal(ScopeClientStates.RECORD, client.State);
+                long written = DateTime.UtcNow.ToFileTimeUtc();
+                WriteVariable(36, 42);
                 Until(() => client.State == ScopeClientStates.REPLY);
-                Assert.True(set.Released);
                 Assert.InRange(released, written - 2 * SampleTime, written + 2000000);
                 Assert.Equal(released, client.TriggerStopTime);
                 Assert.Equal(released, client.EndTime);

@@ -207,9 +207,17 @@ namespace TwinCAT.Scope2.Tests
                 rig.Channel.Style.BitMask = 0x0F;
                 time.MoveCursor(1);
                 Assert.Equal((42 & 0x0F) * 2 + 1, time.ChannelValues[0]);
+                // A scaled value past the channel type's range stays a double.
+                rig.Channel.Style.ScaleFactor = 1e9;
+                time.MoveCursor(1);
+                Assert.Equal((42 & 0x0F) * 1e9 + 1, time.ChannelValues[0]);
 
+                // Switched to manual, the axis keeps the range it shows.
                 YAxisStyle axis = rig.Chart.Axes[0].Style;
+                Axis chartAxis = rig.ChartControl.Charts[0].YAxes[0];
+                double shownMax = chartAxis.DisplayRange.Max;
                 axis.AutoScale = false;
+                Assert.Equal(shownMax, chartAxis.DisplayRange.Max);
                 axis.AxisMin = -10;
                 axis.AxisMax = 50;
                 level.MoveCursor(10000);
