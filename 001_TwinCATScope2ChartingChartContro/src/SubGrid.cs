@@ -115,6 +115,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
                         parentAxis.VisibleBaseTicksChanged -= new EventHandler(parentAxis_BaseTicksChanged);
                         parentAxis.VisibleChangedEvent -= new EventHandler(ParentAxis_VisibleChangedEvent);
                         parentAxis.EnabledChanged -= new EventHandler(ParentAxis_EnabledChanged);
+                        parentAxis.LogarithmicChanged -= new EventHandler(ParentAxis_LogarithmicChanged);
                         parentAxis = null;
                     }
                 }
@@ -238,6 +239,7 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
                 EnabledChanged(this, EventArgs.Empty);
             }
             if (enabled) Resize();
+            if (enabled) SetGrid();
             if(parentCanvas != null) parentCanvas.Invalidate();
         }
 
