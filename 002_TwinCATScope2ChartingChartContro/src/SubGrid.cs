@@ -622,6 +622,14 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_GDI
 			{
 				if (disposing)
 				{
+					if(parentAxis != null)
+					{
+						parentAxis.VisibleBaseTicksChanged -= new EventHandler(parentAxis_BaseTicksChanged);
+						parentAxis.VisibleChangedEvent -= new EventHandler(ParentAxis_VisibleChangedEvent);
+						parentAxis.EnabledChanged -= new EventHandler(ParentAxis_EnabledChanged);
+						parentAxis.LogarithmicChanged -= new EventHandler(parentAxis_LogarithmicChanged);
+					}
+					ParentCanvas = null;
 					if(pen != null) pen.Dispose();
 					if(gPath != null) gPath.Dispose();
 					if(scaleMatrix != null) scaleMatrix.Dispose();
