@@ -106,7 +106,7 @@ namespace TwinCAT.Scope2.Tests
         static double[] Seq(params double[] v) => v;
 
         [Fact]
-        public void C1_GraphsAreDrawnWhereTheirPointsLie()
+        public void GraphsAreDrawnWhereTheirPointsLie()
         {
             using (var s = new Scope())
             {
@@ -120,7 +120,7 @@ namespace TwinCAT.Scope2.Tests
         }
 
         [Fact]
-        public void C2_DataAndLookFollowChanges()
+        public void DataAndLookFollowChanges()
         {
             using (var s = new Scope())
             {
@@ -166,7 +166,7 @@ namespace TwinCAT.Scope2.Tests
         }
 
         [Fact]
-        public void C3_AxesScaleToTheDataOrTheManualRange()
+        public void AxesScaleToTheDataOrTheManualRange()
         {
             using (var s = new Scope())
             {
@@ -198,7 +198,7 @@ namespace TwinCAT.Scope2.Tests
         }
 
         [Fact]
-        public void C4_MouseZoomsPansAndScales()
+        public void MouseZoomsPansAndScales()
         {
             using (var s = new Scope())
             {
@@ -234,7 +234,7 @@ namespace TwinCAT.Scope2.Tests
         }
 
         [Fact]
-        public void C5_CursorsShowTheValuesUnderThem()
+        public void CursorsShowTheValuesUnderThem()
         {
             using (var s = new Scope())
             {
@@ -263,7 +263,7 @@ namespace TwinCAT.Scope2.Tests
         }
 
         [Fact]
-        public void C6_SelectModeAndHitPointPickPoints()
+        public void SelectModeAndHitPointPickPoints()
         {
             using (var s = new Scope())
             {

@@ -19,7 +19,7 @@ namespace TwinCAT.Scope2.Tests
     {
         const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        // C7: the chart, built before its form shows, draws through the DirectX canvas.
+        // The chart, built before its form shows, draws through the DirectX canvas.
         [Fact]
         public void DxChartShowsGraphCursorZoomAndPan()
         {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TwinCAT.Scope2.Tests
 {
-    /// <summary>Save, load and export of recorded data through ScopeViewControl (jobs V6, V7).</summary>
+    /// <summary>Save, load and export of recorded data through ScopeViewControl.</summary>
     [Collection("Scope server")]
     public class ScopeViewSaveTests : IDisposable
     {

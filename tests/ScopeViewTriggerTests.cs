@@ -10,7 +10,7 @@ using Xunit;
 
 namespace TwinCAT.Scope2.Tests
 {
-    /// <summary>Job V5: trigger groups of the scope view control, released by values written into the stand-in device.</summary>
+    /// <summary>Trigger groups of the scope view control, released by values written into the stand-in device.</summary>
     [Collection("Scope server")]
     public class ScopeViewTriggerTests : IDisposable
     {
