@@ -238,8 +238,11 @@ namespace TwinCAT.Scope2.Charting.ChartControlLib_DX
             {
                 EnabledChanged(this, EventArgs.Empty);
             }
-            if (enabled) Resize();
-            if (enabled) SetGrid();
+            if (enabled)
+            {
+                Resize();
+                SetGrid();
+            }
             if(parentCanvas != null) parentCanvas.Invalidate();
         }
 

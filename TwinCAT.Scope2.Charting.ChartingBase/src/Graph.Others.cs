@@ -388,9 +388,9 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 xDif = xExtreme.Difference;
                 xMin = xExtreme.Min;
             } //if
-            // The same mapping as in SetValuesResetAll. A positive
-            // shift moves the zero line by the shift in canvas units. Example: display min 20,
-            // shift 5, factor 200 gives XZero -3000.
+            // The same mapping as in SetValuesResetAll. A positive shift moves the zero line by
+            // the shift in canvas units. Example: display min 20, shift 5, factor 200 gives XZero
+            // -3000.
             if (xDif == 0)
                 xDif = 1;
             double xFactor = 10000.0 / xDif;
@@ -452,8 +452,7 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
                 xDif = xExtreme.Difference;
                 xMin = xExtreme.Min;
             } //if
-            // The same mapping as in SetValuesResetAll, without
-            // the shift correction.
+            // The same mapping as in SetValuesResetAll, without the shift correction.
             if (xDif == 0)
                 xDif = 1;
             double xFactor = 10000.0 / xDif;
