@@ -281,6 +281,10 @@ namespace TwinCAT.Scope2.Tests
                 Assert.Equal(6, g.SelectedRange.Max);
                 s.Key(Keys.Right);
                 Assert.Equal(7, g.SelectedRange.Max);
+                // An end at the point count is clamped to the last point, and the range draws.
+                g.SelectRange(2, g.Count);
+                Assert.Equal(10, g.SelectedRange.Max);
+                s.Render();
                 s.Key(Keys.Escape);
                 Assert.Null(s.Canvas.SelectedGraph);
 

@@ -621,13 +621,13 @@ namespace TwinCAT.Scope2.Charting.ChartingBase
             else
             {
                 // A start beyond the list or a non-selectable graph leaves the selection
-                // unchanged. An end above Count is clamped to the last index, and the two ends are
-                // swapped if given in reverse.
+                // unchanged. An end at or above Count is clamped to the last index, and the two
+                // ends are swapped if given in reverse.
                 if (startIdx >= xValues.Count)
                     return;
                 if (!selectable)
                     return;
-                if (endIdx > xValues.Count)
+                if (endIdx >= xValues.Count)
                     endIdx = xValues.Count - 1;
                 if (startIdx > endIdx)
                 {

@@ -1146,8 +1146,8 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                 if (fileStream != null)
                     fileStream.Close();
                 // Any error, or a false result from the client, removes the file in the finally
-                // block.
-                if (fileError && fileInfo.Exists)
+                // block, once this method has created it.
+                if (fileError && fileStream != null && fileInfo.Exists)
                     fileInfo.Delete();
             }
         }
@@ -2118,7 +2118,6 @@ namespace TwinCAT.Scope2.View.ScopeViewControlLib
                                 // scip value because it is no needed in bin export
                                 else if ((long)lastBinaryExportTime + sampleTime > (long)DB)
                                 {
-                                    i++;
                                     continue;
                                 }
                             }
